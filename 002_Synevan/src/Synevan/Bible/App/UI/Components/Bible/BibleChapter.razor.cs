@@ -1,0 +1,12 @@
+using Microsoft.AspNetCore.Components;
+
+namespace Synevan.Bible.App.UI.Components.Bible
+{
+    /// <summary>
+    /// Code-behind partner of BibleChapter.razor; markup supplies rendering, this class adds no
+    /// members.
+    /// </summary>
+    public class BibleChapter : ComponentBase
+    {
+    }
+}

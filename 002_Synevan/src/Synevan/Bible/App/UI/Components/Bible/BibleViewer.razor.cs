@@ -1,0 +1,13 @@
+using Synevan.Bible.App.UI.Components.Providers;
+using Synevan.Bible.Interfaces.Services;
+
+namespace Synevan.Bible.App.UI.Components.Bible
+{
+    /// <summary>
+    /// Inherits service access for IBibleFileService through ServiceProviderBase; declares nothing
+    /// of its own.
+    /// </summary>
+    public class BibleViewer : ServiceProviderBase<BibleViewer, IBibleFileService>
+    {
+    }
+}

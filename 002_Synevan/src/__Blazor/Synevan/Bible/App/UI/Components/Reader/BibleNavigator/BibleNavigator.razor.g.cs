@@ -1,0 +1,24 @@
+namespace __Blazor.Synevan.Bible.App.UI.Components.Reader.BibleNavigator
+{
+    #line hidden
+    #pragma warning disable 0219
+    internal static class TypeInference
+    {
+        public static void CreateMudToggleItem_0<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, string __arg1)
+        {
+        __builder.OpenComponent<global::MudBlazor.MudToggleItem<T>>(seq);
+        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudToggleItem<T>.Value), __arg0);
+        __builder.AddComponentParameter(__seq1, nameof(global::MudBlazor.MudToggleItem<T>.Text), __arg1);
+        __builder.CloseComponent();
+        }
+        public static void CreateMudToggleItem_1<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, string __arg1)
+        {
+        __builder.OpenComponent<global::MudBlazor.MudToggleItem<T>>(seq);
+        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudToggleItem<T>.Value), __arg0);
+        __builder.AddComponentParameter(__seq1, nameof(global::MudBlazor.MudToggleItem<T>.Text), __arg1);
+        __builder.CloseComponent();
+        }
+    }
+    #pragma warning restore 0219
+}
+#pragma warning restore 1591

@@ -1,0 +1,11 @@
+namespace Synevan.Bible.DataObjects.Catalogue;
+
+// The kind of host serving licensed content.
+public enum HostKind
+{
+  /// <summary>
+  /// Content is served from a website rather than an app.
+  /// </summary>
+  Web,
+  App
+}

@@ -1,0 +1,11 @@
+namespace Synevan.Bible.DataObjects.Models.Layouts;
+
+public enum ColourMode
+{
+  /// <summary>
+  /// Both applies in light and dark themes alike.
+  /// </summary>
+  Both,
+  Light,
+  Dark
+}
