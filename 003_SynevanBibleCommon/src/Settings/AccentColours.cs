@@ -1,5 +1,3 @@
-using Synevan.Bible.Common.Services;
-
 namespace Synevan.Bible.Common.Settings;
 
 /// <summary>

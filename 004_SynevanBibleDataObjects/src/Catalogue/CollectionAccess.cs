@@ -7,5 +7,6 @@ public enum CollectionAccess
   /// Open to anyone, without any entitlement check.
   /// </summary>
   Public,
-  Entitled
+  Entitled,
+  SignInRequired // open to any reader who has signed in
 }

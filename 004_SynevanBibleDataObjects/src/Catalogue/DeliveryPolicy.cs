@@ -8,5 +8,7 @@ public enum DeliveryPolicy
   /// </summary>
   Offline,
   OnlineOnly,
-  Blocked
+  Blocked,
+  Cacheable,    // read online, and may be kept in the browser's cache
+  CachedOnLogin // as Cacheable, but only for a signed-in reader
 }

@@ -7,5 +7,6 @@ public enum HostKind
   /// Content is served from a website rather than an app.
   /// </summary>
   Web,
-  App
+  App,
+  Production // the published web host, where signed-in collections are only cached on login
 }

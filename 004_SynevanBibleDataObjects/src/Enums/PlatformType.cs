@@ -10,5 +10,6 @@ public enum PlatformType
   Desktop,
   TV,
   Watch,
-  Unknown
+  Unknown,
+  MAUI
 }

@@ -12,4 +12,5 @@ public enum StorageResultStatus
   Failed = 1,
   Warning = 2,
   Skipped = 3,
+  NotExist = 4,
 }

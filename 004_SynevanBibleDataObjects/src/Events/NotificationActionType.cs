@@ -8,5 +8,6 @@ public enum NotificationActionType
   None,
   Add,
   Remove,
-  Clear
+  Clear,
+  Close
 }

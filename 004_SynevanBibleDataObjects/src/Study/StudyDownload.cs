@@ -16,4 +16,4 @@ public sealed record StudyDownloadInfo(DateTimeOffset DownloadedAt, int Books, l
 /// <param name="Succeeded">Whether the archive was downloaded and ingested.</param>
 /// <param name="Info">The recorded details, when the download succeeded.</param>
 /// <param name="Error">A message for the user, when it did not.</param>
-public sealed record StudyDownloadResult(bool Succeeded, StudyDownloadInfo Info, string Error);
+public sealed record StudyDownloadResult(bool Succeeded, StudyDownloadInfo? Info, string? Error = null);

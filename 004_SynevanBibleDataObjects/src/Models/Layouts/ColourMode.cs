@@ -7,5 +7,6 @@ public enum ColourMode
   /// </summary>
   Both,
   Light,
-  Dark
+  Dark,
+  LightPhase // the light theme's own colours, over the ones for both
 }
