@@ -65,7 +65,7 @@ namespace Synevan.Bible.Services.Catalogue
 
                 BibleCatalogue built=CatalogueBuilder.Build(loads,new CatalogueOptions
                 {
-                    Host=_platform.Type==PlatformType.MAUI?HostKind.MAUI:HostKind.Browser,
+                    Host=_platform.Type==PlatformType.MAUI?HostKind.App:HostKind.Web,
                     HideNonCommercial=_options.Value.HideNonCommercial
                 });
 

@@ -362,7 +362,7 @@ public sealed class PackService : IPackService
             return PackUpdateStatus.Unknown;
         }
 
-        return changed > 0 ? PackUpdateStatus.Changed
+        return changed > 0 ? PackUpdateStatus.UpdateAvailable
             : failed > 0 ? PackUpdateStatus.Unknown
             : PackUpdateStatus.UpToDate;
     }

@@ -32,7 +32,7 @@ public sealed class TranslationStore(IBibleStorageProvider storage)
     /// </summary>
     /// <remarks>
     /// Nothing here derives "may this be cached?" from its size or its host: only a translation
-    /// delivered as <see cref="DeliveryPolicy.HostPackage"/> is written to the offline store.
+    /// delivered as <see cref="DeliveryPolicy.Offline"/> is written to the offline store.
     /// </remarks>
     public static bool CanStore(CatalogueTranslation translation)
     {
@@ -40,7 +40,7 @@ public sealed class TranslationStore(IBibleStorageProvider storage)
 
         // Every write below goes through this check; reads and deletes do not, so an earlier cache
         // can still be read or removed.
-        return translation.Delivery == DeliveryPolicy.HostPackage;
+        return translation.Delivery == DeliveryPolicy.Offline;
     }
 
     /// <summary>Reads one value from a translation's cache group.</summary>

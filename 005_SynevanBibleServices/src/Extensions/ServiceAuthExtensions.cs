@@ -13,7 +13,7 @@ namespace Synevan.Bible.Services.Extensions
         /// Sets up MSAL sign-in from the "Api:AzureAdB2C" section, with the default API scope added
         /// only when one is configured.
         /// </summary>
-        public static void RegisterAuthentication(this IServiceCollection services)
+        public static IServiceCollection RegisterAuthentication(this IServiceCollection services)
         {
             services.AddScoped<ApiAuthorizationMessageHandler>();
 
@@ -36,6 +36,7 @@ namespace Synevan.Bible.Services.Extensions
                 // Use redirect instead of popup for login
                 options.ProviderOptions.LoginMode = "redirect";
             });
+            return services;
         }
     }
 }

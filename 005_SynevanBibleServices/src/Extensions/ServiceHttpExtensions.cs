@@ -10,7 +10,7 @@ namespace Synevan.Bible.Services.Extensions
     {
         // Registers the named HTTP clients - the app API client with its base address and, when
         // configured, its CORS headers, and the collections client.
-        public static void RegisterHttpClients(this IServiceCollection services)
+        public static IServiceCollection RegisterHttpClients(this IServiceCollection services)
         {
             var configureClient = (HttpClient client) =>
             {
@@ -36,6 +36,7 @@ namespace Synevan.Bible.Services.Extensions
 
             // Transient, so each client pipeline that uses the handler gets its own instance.
             services.AddTransient<FcbhApiAuthorizationMessageHandler>();
+            return services;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Synevan.Bible.Services.Extensions
 {
     public static class ServiceInsightsExtensions
     {
-        public static void RegisterInsights(this IServiceCollection services, string appName, string platform)
+        public static IServiceCollection RegisterInsights(this IServiceCollection services, string appName, string platform)
         {
             services.AddBlazorApplicationInsights(config =>
             {
@@ -31,6 +31,7 @@ namespace Synevan.Bible.Services.Extensions
 
             }
             );
+            return services;
         }
     }
 }

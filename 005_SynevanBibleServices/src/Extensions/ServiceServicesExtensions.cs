@@ -19,7 +19,7 @@ namespace Synevan.Bible.Services.Extensions
 {
     public static class ServiceServicesExtensions
     {
-        public static void RegisterServices(this IServiceCollection services)
+        public static IServiceCollection RegisterServices(this IServiceCollection services)
         {
             // Platform services
             services.AddScoped<INotificationService, NotificationService>();
@@ -78,6 +78,7 @@ namespace Synevan.Bible.Services.Extensions
 			}
 
             services.AddSyncfusionBlazor();
+            return services;
         }
     }
 }

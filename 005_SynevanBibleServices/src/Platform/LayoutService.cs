@@ -6,7 +6,6 @@ using Blazored.LocalStorage;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using MudBlazor;
-using Synevan.Bible.Common.Mvvm;
 using Synevan.Bible.Common.Settings;
 using Synevan.Bible.DataObjects.Configs;
 using Synevan.Bible.DataObjects.Events;

@@ -1,13 +1,10 @@
 using IndexedDB.Blazor;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
-using Synevan.Bible.DataObjects.Availability;
 using Synevan.Bible.DataObjects.Enums;
 using Synevan.Bible.DataObjects.Events;
-using Synevan.Bible.DataObjects.Options;
 using Synevan.Bible.DataObjects.Responses.Bibles;
 using Synevan.Bible.DataObjects.Search;
-using Synevan.Bible.DataObjects.Selections;
 using Synevan.Bible.Interfaces.Providers;
 using Synevan.Bible.Services.Base;
 using static Synevan.Bible.Common.Constants.BibleConstants;
@@ -31,7 +28,7 @@ public class BibleFileProvider : BaseService, IBibleStorageProvider
 
     public static string StoreName => ".bibles";
 
-    public async Task<string> Get(string groupKey, string key)
+    public async Task<string?> Get(string groupKey, string key)
     {
         try
         {
@@ -95,7 +92,7 @@ public class BibleFileProvider : BaseService, IBibleStorageProvider
         foreach ((string key, string value) in items)
         {
             var result = await Save(groupKey, key, value);
-            if (result.Status == StorageResultStatus.Error)
+            if (result.Status == StorageResultStatus.Failed)
                 return result;
         }
 
@@ -179,7 +176,7 @@ public class BibleFileProvider : BaseService, IBibleStorageProvider
         {
             Transaction = Guid.NewGuid(),
             Message = e.Message,
-            Status = StorageResultStatus.Error
+            Status = StorageResultStatus.Failed
         };
 
     private static StorageResultEvent ParseResult(

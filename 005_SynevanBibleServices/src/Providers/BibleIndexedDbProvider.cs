@@ -28,7 +28,7 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 		_indexedDbFactory = indexDbFactory;
 	}
 
-	public async Task<string> Get(string groupKey, string key)
+	public async Task<string?> Get(string groupKey, string key)
 	{
 		try
 		{
@@ -200,7 +200,7 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 		{
 			Transaction = Guid.NewGuid(),
 			Message = e.Message,
-			Status = StorageResultStatus.Error
+			Status = StorageResultStatus.Failed
 		};
 	}
 

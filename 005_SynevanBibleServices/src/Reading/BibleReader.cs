@@ -154,9 +154,9 @@ public sealed class BibleReader : IBibleReader
             }
 
             // This translation is not fetched from the network here.
-            if (translation.Delivery == DeliveryPolicy.CallOnline)
+            if (translation.Delivery == DeliveryPolicy.OnlineOnly)
             {
-                // A CallOnline translation that is not on the device ends here without a request.
+                // An OnlineOnly translation that is not on the device ends here without a request.
                 return new(null, false, translation.Name.English
                     + " is not available on this device.");
             }

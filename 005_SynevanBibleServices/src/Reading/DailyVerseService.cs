@@ -110,8 +110,8 @@ public sealed class DailyVerseService : IDailyVerseService
         try
         {
             var text = await _packs.GetBookAsync(translation, passage.Book);
-            // A CallOnline translation absent from the device gives null text, not a request.
-            if (text is null && translation.Delivery != DeliveryPolicy.CallOnline)
+            // An OnlineOnly translation absent from the device gives null text, not a request.
+            if (text is null && translation.Delivery != DeliveryPolicy.OnlineOnly)
             {
                 // A translation not on the device is read from its
                 // catalogue URL rather than not having a passage.

@@ -44,9 +44,9 @@ public sealed class SearchService(
         // Any installed pack lets every book be searched; without one, a single book can be
         // searched only when one is named.
         if (await packs.GetInfoAsync(translation) is not null)
-            return SearchScope.AllBooks;
+            return SearchScope.Bible;
 
-        return string.IsNullOrWhiteSpace(book) ? SearchScope.NothingAvailable : SearchScope.OneBook;
+        return string.IsNullOrWhiteSpace(book) ? SearchScope.None : SearchScope.Book;
     }
 
     /// <inheritdoc/>
@@ -59,14 +59,14 @@ public sealed class SearchService(
         string? code = string.IsNullOrWhiteSpace(book) ? null : book.ToLowerInvariant();
         SearchScope scope = await GetScopeAsync(translation, code);
 
-        if (scope == SearchScope.NothingAvailable)
-            return SearchResult.Empty(SearchScope.NothingAvailable);
+        if (scope == SearchScope.None)
+            return SearchResult.Empty(SearchScope.None);
 
         IReadOnlyList<string> terms = SearchText.Terms(query);
         // A query with no terms returns no hits, but still reports the scope the search would have
         // had.
         if (terms.Count == 0)
-            return SearchResult.Empty(onlyBook && code is not null ? SearchScope.OneBook : scope);
+            return SearchResult.Empty(onlyBook && code is not null ? SearchScope.Book : scope);
 
         await _gate.WaitAsync(cancellationToken);
 
@@ -75,7 +75,7 @@ public sealed class SearchService(
             SearchIndex index;
             // In the all-books case code may be null; the filter applies only when a book is named
             // and onlyBook is set.
-            if (scope == SearchScope.AllBooks)
+            if (scope == SearchScope.Bible)
             {
                 SearchIndex? whole = await WholeIndexAsync(translation);
                 if (whole is null)
@@ -84,11 +84,11 @@ public sealed class SearchService(
 
                 // Only the one book is taken from the whole index by the filter below.
                 if (onlyBook && code is not null)
-                    scope = SearchScope.OneBook;
+                    scope = SearchScope.Book;
             }
             else
             {
-                // code is not null here: OneBook scope is only returned when a book was named.
+                // code is not null here: Book scope is only returned when a book was named.
                 SearchIndex? one = await BookIndexAsync(translation, code!, cancellationToken);
                 if (one is null)
                     return SearchResult.Empty(scope, "This book could not be read. Check your connection and try again.");
@@ -105,7 +105,7 @@ public sealed class SearchService(
             foreach (IndexedVerse verse in index.Verses)
             {
                 // The index is the translation's, so one book is taken out here.
-                if (scope == SearchScope.OneBook && verse.Book != code)
+                if (scope == SearchScope.Book && verse.Book != code)
                     continue;
 
                 if (!SearchText.Matches(verse.Normalised, terms))

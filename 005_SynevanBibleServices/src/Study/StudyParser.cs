@@ -118,10 +118,10 @@ public static partial class StudyParser
     }
 
     /// <summary>
-    /// The original text's verses under "contents" as plain text, keyed (book, verse) by position;
-    /// the first entry of each book is not a verse.
+    /// The original text's verses under "contents" as plain text, keyed (chapter, verse) by position;
+    /// the first entry of each chapter is not a verse.
     /// </summary>
-    public static Dictionary<(int Book, int Verse), string> ParseOriginal(string json)
+    public static Dictionary<(int Chapter, int Verse), string> ParseOriginal(string json)
     {
         ArgumentNullException.ThrowIfNull(json);
 
@@ -133,12 +133,12 @@ public static partial class StudyParser
             return result;
         }
 
-        int book = 0;
+        int chapter = 0;
         foreach (JsonElement headings in contents.EnumerateArray())
         {
             // The verse counter rises for every block, including skipped or malformed ones, so
             // keys stay tied to position. For example, contents[2][3] becomes (2, 3). Block 0 of
-            // each book is never stored.
+            // each chapter is never stored.
             int verse = 0;
             if (headings.ValueKind == JsonValueKind.Array)
             {
@@ -150,7 +150,7 @@ public static partial class StudyParser
                         string? text = PlainText(block[1].GetString());
                         if (!string.IsNullOrEmpty(text))
                         {
-                            result[(book, verse)] = text;
+                            result[(chapter, verse)] = text;
                         }
                     }
 
@@ -158,8 +158,8 @@ public static partial class StudyParser
                 }
             }
 
-            // Non-array entries still advance the book index, so later books keep their positions.
-            book++;
+            // Non-array entries still advance the chapter index, so later chapters keep their positions.
+            chapter++;
         }
 
         return result;

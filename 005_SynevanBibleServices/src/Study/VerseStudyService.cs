@@ -11,8 +11,10 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 using Synevan.Bible.Interfaces.Providers;
 using Synevan.Bible.Interfaces.Services;
+using Synevan.Bible.DataObjects.Configs;
 using Synevan.Bible.DataObjects.Enums;
 using Synevan.Bible.DataObjects.Packs;
 using Synevan.Bible.DataObjects.Reading;
@@ -30,12 +32,20 @@ namespace Synevan.Bible.Services.Study;
 public sealed class VerseStudyService(
     IHttpClientFactory httpClientFactory,
     IBibleStorageProvider storage,
+    IOptions<BibleClientConfig> options,
     ILogger<VerseStudyService> logger) : IVerseStudyService
 {
-    private const string BaseUrl = "https://v1.fetch.bible/";
+    private const string DefaultBaseUrl = "https://v1.fetch.bible/";
     private const string StorageGroup = "study";
     private const string DownloadKey = "download";
     private const int DownloadConcurrency = 4;
+
+    /// <summary>
+    /// Where the study files are: the configured data endpoint when there is one, else fetch.bible.
+    /// </summary>
+    private string BaseUrl => string.IsNullOrWhiteSpace(options.Value.CollectionDataEndpoint)
+        ? DefaultBaseUrl
+        : options.Value.CollectionDataEndpoint.TrimEnd('/') + "/";
 
     /// <summary>
     /// Folder of each kind of file, so the downloads are laid out as the deployed

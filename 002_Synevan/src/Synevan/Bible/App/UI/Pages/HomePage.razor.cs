@@ -1,7 +1,6 @@
 using System.Globalization;
 using Synevan.Bible.App.UI.Shared.Layouts;
 using Synevan.Bible.DataObjects.Artwork;
-using Synevan.Bible.DataObjects.Common.Utilities;
 using Synevan.Bible.DataObjects.Menus;
 using Synevan.Bible.DataObjects.Reading;
 using Synevan.Bible.DataObjects.Stories;
@@ -12,7 +11,6 @@ using MudBlazor;
 using Synevan.Bible.Interfaces.Services;
 using Synevan.Bible.App.UI.Components.Home;
 using Synevan.Bible.App.UI.Components.Providers;
-using Synevan.Bible.Interfaces.Services.Providers;
 
 namespace Synevan.Bible.App.UI.Pages
 {
@@ -328,8 +326,8 @@ namespace Synevan.Bible.App.UI.Pages
             // the first render, before any data arrives.
             var menuItem = new List<MenuStateItem>
             {
-                new() { Title = nameof(AppTopBar), Visible = true, CanCollapse = false },
-                new() { Title = nameof(AppBottomBar), Visible = true, CanCollapse = false }
+                new() { Title = "AppTopBar", Visible = true, CanCollapse = false },
+                new() { Title = "AppBottomBar", Visible = true, CanCollapse = false }
             };
 
             State.Update(true, menuItem);

@@ -555,7 +555,7 @@ public class BiblePacks : ComponentBase, IDisposable {
         builder.AddAttribute(13, "role", "status");
         // Update status is hidden while a download runs, since it describes the pack being
         // replaced.
-        if (!StateOf(translation).Busy && StateOf(translation).Update is PackUpdateStatus.Current) {
+        if (!StateOf(translation).Busy && StateOf(translation).Update is PackUpdateStatus.UpToDate) {
             builder.AddMarkupContent(14, "<span class=\"pack-meta\">Up to date</span>");
         }
         if (!StateOf(translation).Busy && StateOf(translation).Update is PackUpdateStatus.Unknown) {
@@ -591,14 +591,14 @@ public class BiblePacks : ComponentBase, IDisposable {
         } else if (StateOf(translation).Info is not null) {
             // An Unknown status also offers a fresh download, as the message above says, since the
             // check could not tell.
-            if (StateOf(translation).Update is PackUpdateStatus.Unknown or PackUpdateStatus.Available) {
+            if (StateOf(translation).Update is PackUpdateStatus.Unknown or PackUpdateStatus.UpdateAvailable) {
                 builder.OpenComponent<MudButton>(31);
                 builder.AddComponentParameter(32, "Size", Size.Small);
                 builder.AddComponentParameter(33, "Variant", Variant.Filled);
                 builder.AddComponentParameter(34, "Color", Color.Primary);
                 builder.AddComponentParameter(35, "StartIcon", Icons.Material.Filled.Update);
                 builder.AddComponentParameter(36, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadAsync(translation)));
-                builder.AddComponentParameter(37, "ChildContent", (RenderFragment)(b => b.AddContent(0, StateOf(translation).Update is PackUpdateStatus.Available ? "Update available" : "Update")));
+                builder.AddComponentParameter(37, "ChildContent", (RenderFragment)(b => b.AddContent(0, StateOf(translation).Update is PackUpdateStatus.UpdateAvailable ? "Update available" : "Update")));
                 builder.CloseComponent();
             }
 

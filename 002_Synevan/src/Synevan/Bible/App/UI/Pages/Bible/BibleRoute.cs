@@ -44,11 +44,11 @@ public class BibleRoute : ComponentBase, IDisposable
 
     /// <summary>
     /// This runs on every parameter change, not only the first render. Following a link to another
-    /// passage re-opens the sheet with the new reference, translation and verse. The task
-    /// ShowReader returns is discarded, so nothing here waits for it or sees its failures.
+    /// passage re-opens the sheet with the new reference, translation and verse. ShowReader only
+    /// queues the re-render, so nothing here waits for it.
     /// </summary>
     protected override void OnParametersSet()
     {
-        _ = Layout!.ShowReader(new ReaderLink(Ref, Version, At));
+        Layout!.ShowReader(new ReaderLink(Ref, Version, At));
     }
 }

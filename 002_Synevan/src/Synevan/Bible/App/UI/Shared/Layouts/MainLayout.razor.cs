@@ -141,7 +141,7 @@ public class MainLayout : LayoutComponentBase, IAsyncDisposable
     protected override async Task OnInitializedAsync()
     {
         // Set the default theme from settings before the WASM renders.
-        LayoutService.SetBaseTheme(Common.Settings.ThemeProvider.Current);
+        LayoutService.SetBaseTheme(global::Synevan.Bible.Common.Settings.ThemeProvider.Current);
         // Both subscriptions are removed in DisposeAsyncCore, and the null checks there allow for
         // disposal before injection.
         LayoutService.MajorUpdateOccurred += LayoutServiceOnMajorUpdateOccured;

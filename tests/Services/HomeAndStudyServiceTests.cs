@@ -1,0 +1,76 @@
+using Synevan.Bible.DataObjects.Artwork;
+using Synevan.Bible.DataObjects.Study;
+using Synevan.Bible.Interfaces.Services;
+using Synevan.Bible.Tests.Support;
+
+namespace Synevan.Bible.Tests.Services;
+
+public class HomeAndStudyServiceTests
+{
+    [Fact]
+    public async Task StoriesAndArtworkComeFromTheirFiles()
+    {
+        await using var app = new ServiceFixture();
+
+        var stories = await app.Get<IStoryService>().GetAsync();
+        var artwork = await app.Get<IArtworkService>().GetAsync();
+
+        Assert.Equal(4, stories.Count);
+        Assert.Equal(("In the beginning", "bible?ref=GEN.1"), (stories[0].Title, stories[0].Href));
+        Assert.Equal(ServiceFixture.BaseUrl + "img/gen-1.svg", artwork.ForPassage("gen", 1, 3)?.Src);
+        Assert.Equal(ServiceFixture.BaseUrl + "img/psa.svg", artwork.CoverFor("psa")?.Src);
+    }
+
+    [Fact]
+    public async Task ArtworkIsEmptyWhenItsFileIsMissing()
+    {
+        await using var app = new ServiceFixture();
+        app.Swapped["artwork.json"] = null;
+
+        Assert.Same(ArtworkIndex.Empty, await app.Get<IArtworkService>().GetAsync());
+    }
+
+    [Fact]
+    public async Task KeptArtworkServesTheNextVisitWithoutARequest()
+    {
+        await using var app = new ServiceFixture();
+        await app.Get<IArtworkService>().GetAsync();
+        app.NewScope();
+        app.Swapped["artwork.json"] = null;
+
+        var artwork = await app.Get<IArtworkService>().GetAsync();
+
+        Assert.Equal(6, artwork.Images.Count);
+        Assert.Single(app.Requests, r => r == "GET artwork.json");
+    }
+
+    [Fact]
+    public async Task StudyInfoForAVerseHasItsNotesCrossReferencesAndOriginalText()
+    {
+        await using var app = new ServiceFixture();
+
+        var info = await app.Get<IVerseStudyService>().GetAsync("JHN", 3, 16);
+
+        Assert.Contains("best-known verse", info.NotesHtml);
+        Assert.Equal([new VerseCrossReference("rom", 5, 8, 5, 8), new VerseCrossReference("1jn", 4, 9, 4, 10)], info.CrossReferences);
+        Assert.StartsWith("Οὕτως γὰρ ἠγάπησεν", info.OriginalText);
+        Assert.Equal(VerseStudyInfo.Greek, info.OriginalLanguage);
+    }
+
+    [Fact]
+    public async Task ABookWithNoOriginalTextFileStillHasItsNotesAndTheyAreKeptOnTheDevice()
+    {
+        await using var app = new ServiceFixture();
+        var notes = await app.Get<IVerseStudyService>().GetAsync("isa", 40, 31);
+        app.NewScope();
+        var requests = app.Requests.Count;
+
+        var again = await app.Get<IVerseStudyService>().GetAsync("isa", 40, 31);
+
+        Assert.Equal((VerseStudyInfo.Hebrew, null), (notes.OriginalLanguage, notes.OriginalText));
+        Assert.True(notes.HasContent);
+        Assert.Equal(notes.NotesHtml, again.NotesHtml);
+        // Only the missing original text is asked for again.
+        Assert.Equal(["GET bibles/hbo_sr/html/isa.json"], app.Requests.Skip(requests));
+    }
+}

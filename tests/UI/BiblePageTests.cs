@@ -1,0 +1,235 @@
+using System.Net;
+using AngleSharp.Dom;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using MudBlazor;
+using Synevan.Bible.App.UI.Components.Controls;
+using Synevan.Bible.App.UI.Components.Study;
+using Synevan.Bible.App.UI.Pages.Bible;
+using Synevan.Bible.Common.Settings;
+using Synevan.Bible.DataObjects.Enums;
+using Synevan.Bible.DataObjects.Menus;
+using Synevan.Bible.Interfaces.Providers;
+using Synevan.Bible.Interfaces.Services;
+using Synevan.Bible.Services.Extensions;
+using Synevan.Bible.Services.Providers;
+
+namespace Synevan.Bible.Tests.UI;
+
+/// <summary>
+/// The reader through the services as the program registers them, over the content server's sample
+/// data (read from stubs/ContentServer/data by the "collections" client).
+/// </summary>
+public sealed class BiblePageTests : IAsyncDisposable
+{
+    private const string Server = "http://127.0.0.1:5071/";
+
+    private readonly string _dataFolder = Directory.CreateTempSubdirectory("synevan-reader-").FullName;
+    private readonly BunitContext _context = new();
+
+    public BiblePageTests()
+    {
+        SettingProvider.Initialize(new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?>
+            {
+                ["rbaApi:Url"] = Server,
+                ["BibleClientConfig:Collections:0:Id"] = "official",
+                ["BibleClientConfig:Collections:0:Name"] = "Official",
+                ["BibleClientConfig:Collections:0:ManifestUrl"] = Server + "manifest.json",
+                ["BibleClientConfig:Collections:0:Access"] = "Public",
+                ["BibleClientConfig:ArtworkUrl"] = Server + "artwork.json",
+                ["BibleClientConfig:StoriesUrl"] = Server + "stories.json",
+                ["BibleClientConfig:CollectionDataEndpoint"] = Server,
+            })
+            .Build());
+
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+        _context.JSInterop.Mode = JSRuntimeMode.Loose;
+        var services = _context.Services;
+        services.RegisterConfig()
+            .RegisterAuthentication()
+            .RegisterHttpClients()
+            .RegisterInsights("rab", "App")
+            .RegisterServices();
+        services.AddSingleton<IPlatformService, TestPlatform>();
+        services.AddScoped<IBibleStorageProvider>(sp =>
+            new BibleFileProvider(sp.GetRequiredService<ILogger<BibleFileProvider>>(), _dataFolder));
+        services.AddHttpClient("collections").ConfigurePrimaryHttpMessageHandler(() => new SampleData());
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await _context.DisposeAsync();
+        Directory.Delete(_dataFolder, recursive: true);
+    }
+
+    [Fact]
+    public async Task ALinkOpensTheChapterAtItsVerse()
+    {
+        var reader = Open("JHN.3.16");
+
+        reader.WaitForAssertion(() =>
+            Assert.Contains("For God so loved the world", reader.Find("[data-v='3:16']").TextContent));
+        Assert.All(reader.FindAll("[data-verse='3:16']"), verse => Assert.Contains("is-target", verse.ClassName));
+        Assert.Equal("John 3", reader.Find(".reader-passage-button").TextContent);
+        var history = await Service<IReadingHistoryStore>().GetAsync();
+        Assert.Equal(("jhn", 3, (int?)16, "official:eng_bsb"), (history[0].Book, history[0].Chapter, history[0].Verse, history[0].Translation));
+        Assert.Equal("official:eng_bsb", (await Service<IReadingPositionStore>().GetAsync())?.Translation);
+    }
+
+    [Fact]
+    public void NextChapterOpensTheFollowingOne()
+    {
+        var reader = Open("GEN.1");
+        reader.WaitForElement("[data-verse='1:1']");
+
+        Console.WriteLine("NEXT:" + reader.Find("button[aria-label='Next chapter']").OuterHtml);
+        reader.Find("button[aria-label='Next chapter']").Click();
+        Assert.EndsWith("bible?ref=GEN.2&v=BSB", Service<NavigationManager>().Uri);
+
+        Follow(reader);
+        reader.WaitForElement("[data-verse='2:1']");
+        Assert.Empty(reader.FindAll("[data-verse='1:1']"));
+    }
+
+    [Fact]
+    public void TheTranslationDialogSwitchesTranslation()
+    {
+        var reader = Open("JHN.1");
+        reader.WaitForElement("[data-verse='1:1']");
+
+        reader.Find("button[aria-label='Change translation']").Click();
+        reader.WaitForElement("button[aria-label='Back to languages']").Click();
+        reader.WaitForAssertion(() => reader.FindAll(".tdlg-item").Single(b => b.TextContent.Contains("Spanish")).Click());
+        reader.WaitForAssertion(() => reader.FindAll(".tdlg-item").Single(b => b.TextContent.Contains("Reina")).Click());
+        reader.WaitForAssertion(() => Assert.EndsWith("bible?ref=JHN.1&v=RV1909", Service<NavigationManager>().Uri));
+
+        Follow(reader);
+        reader.WaitForAssertion(() =>
+            Assert.Contains("En el principio era el Verbo", reader.Find("[data-v='1:1']").TextContent));
+    }
+
+    [Fact]
+    public async Task AHighlightAndANoteAreStored()
+    {
+        var reader = Open("JHN.1");
+        reader.WaitForElement("[data-verse='1:1']");
+        await Tap(reader, "1:1");
+
+        reader.Find("button[aria-label='Highlight']").Click();
+        reader.WaitForElement(".reader-swatch[aria-label='Yellow']").Click();
+        reader.WaitForElement("[data-verse='1:1'].mark-yellow.mark-fill");
+
+        reader.Find("button[aria-label='Note']").Click();
+        reader.WaitForElement("textarea").Input("The Word was there first.");
+        reader.FindAll(".mud-dialog button").Single(b => b.TextContent == "Save").Click();
+
+        reader.WaitForAssertion(() => Assert.Equal("The Word was there first.", reader.Find(".reader-verse-note").TextContent));
+        var mark = Service<IMarkStore>().Find("jhn", 1, 1);
+        Assert.Equal(("yellow", "fill", "The Word was there first."), (mark?.Colour, mark?.Style, mark?.Note));
+        var saved = _context.JSInterop.Invocations.Last(i => i.Identifier == "localStorage.setItem");
+        Assert.Equal("Reader_Marks", saved.Arguments[0]);
+        Assert.Contains("The Word was there first.", (string)saved.Arguments[1]!);
+    }
+
+    [Fact]
+    public async Task TheStudyPanelOpensForASelectedVerse()
+    {
+        var reader = Open("JHN.3");
+        reader.WaitForElement("[data-verse='3:16']");
+
+        await Tap(reader, "3:16");
+
+        var panel = reader.FindComponent<VerseStudyPanel>();
+        Assert.Equal([16], panel.Instance.Verses);
+        reader.WaitForAssertion(() => Assert.Contains("sums up the gospel", panel.Find(".verse-study").TextContent));
+        panel.FindAll("button").First(b => b.TextContent.StartsWith("Romans 5:8")).Click();
+        Assert.EndsWith("bible?ref=ROM.5.8&v=BSB", Service<NavigationManager>().Uri);
+    }
+
+    [Theory]
+    [InlineData("nonsense", "“nonsense” is not a Bible reference")]
+    [InlineData("REV.1", "Berean Standard Bible does not have Revelation")]
+    public void WhatCannotBeOpenedIsSaid(string reference, string message)
+    {
+        var reader = Open(reference);
+
+        reader.WaitForAssertion(() => Assert.Contains(message, reader.Find(".reader-message").TextContent));
+        Assert.Empty(reader.FindAll(".reader-passage"));
+    }
+
+    private T Service<T>() where T : notnull => _context.Services.GetRequiredService<T>();
+
+    /// <summary>The reader as MainLayout hosts it: shown, under the dialog provider and the menu state.</summary>
+    private IRenderedComponent<IComponent> Open(string reference)
+    {
+        var host = _context.Render(builder =>
+        {
+            builder.OpenComponent<MudPopoverProvider>(0);
+            builder.CloseComponent();
+            builder.OpenComponent<MudDialogProvider>(1);
+            builder.CloseComponent();
+            builder.OpenComponent<CascadingValue<MenuState>>(2);
+            builder.AddComponentParameter(3, "Name", "State");
+            builder.AddComponentParameter(4, "Value", new MenuState());
+            builder.AddComponentParameter(5, "ChildContent", (RenderFragment)(page =>
+            {
+                page.OpenComponent<BiblePage>(6);
+                page.AddComponentParameter(7, "Active", true);
+                page.AddComponentParameter(8, "Link", new ReaderLink(reference, null, null));
+                page.CloseComponent();
+            }));
+            builder.CloseComponent();
+        });
+        return host;
+    }
+
+    /// <summary>What BibleRoute does when the address changes: hand its query to the reader.</summary>
+    private void Follow(IRenderedComponent<IComponent> reader)
+    {
+        var query = System.Web.HttpUtility.ParseQueryString(new Uri(Service<NavigationManager>().Uri).Query);
+        reader.FindComponent<BiblePage>().Render(p => p.Add(x => x.Link, new ReaderLink(query["ref"], query["v"], null)));
+    }
+
+    /// <summary>What controls.js reports when a verse is tapped.</summary>
+    private static Task Tap(IRenderedComponent<IComponent> reader, string verse)
+    {
+        var page = reader.FindComponent<BiblePage>();
+        return page.InvokeAsync(() => page.Instance.OnVerseTapped(verse, new AnchorRect(0, 0, 0, 0)));
+    }
+
+    private sealed class TestPlatform : IPlatformService
+    {
+        public PlatformType Type => PlatformType.MAUI;
+    }
+
+    /// <summary>Answers every request from the content server's data folder, as the server does.</summary>
+    private sealed class SampleData : HttpMessageHandler
+    {
+        private static readonly string Root = FindRoot();
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var path = Path.Combine(Root, request.RequestUri!.AbsolutePath.TrimStart('/'));
+            return Task.FromResult(File.Exists(path)
+                ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(File.ReadAllText(path)) }
+                : new HttpResponseMessage(HttpStatusCode.NotFound));
+        }
+
+        private static string FindRoot()
+        {
+            for (var folder = new DirectoryInfo(AppContext.BaseDirectory); folder is not null; folder = folder.Parent)
+            {
+                var data = Path.Combine(folder.FullName, "stubs", "ContentServer", "data");
+                if (Directory.Exists(data))
+                {
+                    return data;
+                }
+            }
+            throw new DirectoryNotFoundException("stubs/ContentServer/data");
+        }
+    }
+}
