@@ -86,6 +86,24 @@ public class CatalogueServiceTests
     }
 
     [Fact]
+    public async Task AFailedRefreshKeepsTheInstalledPackAndAHostThatCannotAnswerIsUnknown()
+    {
+        await using var app = new ServiceFixture();
+        var (catalogue, bsb) = await LoadAsync(app);
+        var packs = app.Get<IPackService>();
+        var first = await packs.DownloadAsync(bsb, catalogue.BooksOrdered);
+        app.Swapped["bibles/eng_bsb/html/jon.json"] = null;
+
+        var again = await packs.DownloadAsync(bsb, catalogue.BooksOrdered);
+
+        Assert.False(again.Succeeded);
+        Assert.Equal(first.Info!.InstalledAt, again.Info?.InstalledAt);
+        Assert.NotNull(await packs.GetBookAsync(bsb, "jon"));
+        Assert.Single(await packs.ListInstalledAsync(catalogue));
+        Assert.Equal(PackUpdateStatus.Unknown, await packs.CheckForUpdateAsync(bsb));
+    }
+
+    [Fact]
     public async Task OnTheWebABibleDeliveredOfflineOnlyInTheAppIsReadOnlineAndNotDownloaded()
     {
         await using var app = new ServiceFixture(PlatformType.Web);

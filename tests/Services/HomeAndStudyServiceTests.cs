@@ -22,6 +22,21 @@ public class HomeAndStudyServiceTests
     }
 
     [Fact]
+    public async Task KeptStoriesServeTheNextVisitWithTheirPicturesWhereTheFileSaysTheyAre()
+    {
+        await using var app = new ServiceFixture();
+        app.Swapped["stories.json"] = ServiceFixture.Read("stories.json").Replace(ServiceFixture.BaseUrl, "");
+        await app.Get<IStoryService>().GetAsync();
+        app.NewScope();
+        app.Swapped["stories.json"] = null;
+
+        var stories = await app.Get<IStoryService>().GetAsync();
+
+        Assert.Equal(ServiceFixture.BaseUrl + "img/gen-1.svg", stories[0].ImageUrl);
+        Assert.Single(app.Requests, r => r == "GET stories.json");
+    }
+
+    [Fact]
     public async Task ArtworkIsEmptyWhenItsFileIsMissing()
     {
         await using var app = new ServiceFixture();
@@ -72,5 +87,25 @@ public class HomeAndStudyServiceTests
         Assert.Equal(notes.NotesHtml, again.NotesHtml);
         // Only the missing original text is asked for again.
         Assert.Equal(["GET bibles/hbo_sr/html/isa.json"], app.Requests.Skip(requests));
+    }
+
+    [Fact]
+    public async Task TheStudyDataIsDownloadedForOfflineUseAndDeleted()
+    {
+        await using var app = new ServiceFixture();
+        var result = await app.Get<IVerseStudyService>().DownloadAllAsync(["isa", "jhn"]);
+        app.NewScope();
+        var study = app.Get<IVerseStudyService>();
+        var requests = app.Requests.Count;
+
+        var info = await study.GetAsync("jhn", 3, 16);
+        var download = await study.GetDownloadAsync();
+        await study.DeleteDownloadAsync();
+
+        Assert.True(result.Succeeded, result.Error);
+        Assert.True(info.HasContent && info.OriginalText is not null);
+        Assert.Equal(requests, app.Requests.Count);
+        Assert.Equal(2, download?.Books);
+        Assert.Null(await study.GetDownloadAsync());
     }
 }

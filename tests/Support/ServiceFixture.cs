@@ -64,7 +64,8 @@ public sealed class ServiceFixture : IAsyncDisposable
     /// <summary>Starts a new scope - a new visit of the app over the same device storage.</summary>
     public void NewScope()
     {
-        _scope.Dispose();
+        // Some scoped services (MudBlazor's) dispose only asynchronously; the JS double answers at once.
+        _scope.DisposeAsync().AsTask().GetAwaiter().GetResult();
         _scope = _provider.CreateAsyncScope();
     }
 
@@ -85,16 +86,29 @@ public sealed class ServiceFixture : IAsyncDisposable
             ["BibleClientConfig:CollectionDataEndpoint"] = BaseUrl,
         };
 
-        // SettingProvider is one static: the lock keeps a parallel test from swapping it while the chain reads it.
+        // SettingProvider is one static, which other tests also set: the chain is joined again until no test swapped
+        // it meanwhile, then copied into the collection.
+        IServiceCollection chain;
         lock (Gate)
         {
-            SettingProvider.Initialize(new ConfigurationBuilder().AddInMemoryCollection(settings).Build());
-            services.AddLogging()
-                .RegisterConfig()
-                .RegisterAuthentication()
-                .RegisterHttpClients()
-                .RegisterInsights("rab", "App")
-                .RegisterServices();
+            IConfiguration configuration;
+            do
+            {
+                configuration = new ConfigurationBuilder().AddInMemoryCollection(settings).Build();
+                SettingProvider.Initialize(configuration);
+                chain = new ServiceCollection().AddLogging()
+                    .RegisterConfig()
+                    .RegisterAuthentication()
+                    .RegisterHttpClients()
+                    .RegisterInsights("rab", "App")
+                    .RegisterServices();
+            }
+            while (SettingProvider.Configuration != configuration);
+        }
+
+        foreach (var service in chain)
+        {
+            services.Add(service);
         }
 
         services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => new ContentHandler(this)));

@@ -181,8 +181,8 @@ namespace Synevan.Bible.DataObjects.Catalogue
         {
             get
             {
-                // Only OnlineOnly counts; any other policy allows offline use.
-                return Delivery == DeliveryPolicy.OnlineOnly;
+                // Only Offline allows offline use: the other policies are read over the network.
+                return Delivery != DeliveryPolicy.Offline;
             }
         }
 

@@ -75,9 +75,11 @@ public sealed class StoryService(
             }
 
             string? stored = await storage.Get(StorageGroup, StoriesKey);
+            // The stored copy was read from StoriesUrl, so its picture addresses resolve against it.
+            Uri.TryCreate(options.Value.StoriesUrl, UriKind.Absolute, out Uri? fileUrl);
             // With no stored copy either, this throws, so a first visit with no connection fails
             // rather than showing an empty list.
-            IReadOnlyList<Story> stories = StoryList.Read(stored, null)
+            IReadOnlyList<Story> stories = StoryList.Read(stored, fileUrl)
                 ?? throw new JsonException("The stories file could not be read.");
             _held = stories;
             return _held;
