@@ -67,7 +67,7 @@ public sealed class BiblePageTests : IAsyncDisposable
     }
 
     [Fact]
-    public async Task ALinkOpensTheChapterAtItsVerse()
+    public void ALinkOpensTheChapterAtItsVerse()
     {
         var reader = Open("JHN.3.16");
 
@@ -75,18 +75,21 @@ public sealed class BiblePageTests : IAsyncDisposable
             Assert.Contains("For God so loved the world", reader.Find("[data-v='3:16']").TextContent));
         Assert.All(reader.FindAll("[data-verse='3:16']"), verse => Assert.Contains("is-target", verse.ClassName));
         Assert.Equal("John 3", reader.Find(".reader-passage-button").TextContent);
-        var history = await Service<IReadingHistoryStore>().GetAsync();
-        Assert.Equal(("jhn", 3, (int?)16, "official:eng_bsb"), (history[0].Book, history[0].Chapter, history[0].Verse, history[0].Translation));
-        Assert.Equal("official:eng_bsb", (await Service<IReadingPositionStore>().GetAsync())?.Translation);
+        // The chapter goes into the history at the verse opened, and the version is kept.
+        reader.WaitForAssertion(() =>
+        {
+            var last = Service<IReadingHistoryStore>().GetAsync().Result[0];
+            Assert.Equal(("jhn", 3, (int?)16, "official:eng_bsb"), (last.Book, last.Chapter, last.Verse, last.Translation));
+        });
+        Assert.Contains("official:eng_bsb", (string)Stored("Reader_Position").Arguments[1]!);
     }
 
     [Fact]
     public void NextChapterOpensTheFollowingOne()
     {
         var reader = Open("GEN.1");
-        reader.WaitForElement("[data-verse='1:1']");
+        Settle(reader, ".reader-art[aria-label='Painting: The creation']");
 
-        Console.WriteLine("NEXT:" + reader.Find("button[aria-label='Next chapter']").OuterHtml);
         reader.Find("button[aria-label='Next chapter']").Click();
         Assert.EndsWith("bible?ref=GEN.2&v=BSB", Service<NavigationManager>().Uri);
 
@@ -99,7 +102,7 @@ public sealed class BiblePageTests : IAsyncDisposable
     public void TheTranslationDialogSwitchesTranslation()
     {
         var reader = Open("JHN.1");
-        reader.WaitForElement("[data-verse='1:1']");
+        Settle(reader, ".reader-art");
 
         reader.Find("button[aria-label='Change translation']").Click();
         reader.WaitForElement("button[aria-label='Back to languages']").Click();
@@ -116,7 +119,7 @@ public sealed class BiblePageTests : IAsyncDisposable
     public async Task AHighlightAndANoteAreStored()
     {
         var reader = Open("JHN.1");
-        reader.WaitForElement("[data-verse='1:1']");
+        Settle(reader, ".reader-art");
         await Tap(reader, "1:1");
 
         reader.Find("button[aria-label='Highlight']").Click();
@@ -130,9 +133,7 @@ public sealed class BiblePageTests : IAsyncDisposable
         reader.WaitForAssertion(() => Assert.Equal("The Word was there first.", reader.Find(".reader-verse-note").TextContent));
         var mark = Service<IMarkStore>().Find("jhn", 1, 1);
         Assert.Equal(("yellow", "fill", "The Word was there first."), (mark?.Colour, mark?.Style, mark?.Note));
-        var saved = _context.JSInterop.Invocations.Last(i => i.Identifier == "localStorage.setItem");
-        Assert.Equal("Reader_Marks", saved.Arguments[0]);
-        Assert.Contains("The Word was there first.", (string)saved.Arguments[1]!);
+        Assert.Contains("The Word was there first.", (string)Stored("Reader_Marks").Arguments[1]!);
     }
 
     [Fact]
@@ -163,6 +164,10 @@ public sealed class BiblePageTests : IAsyncDisposable
 
     private T Service<T>() where T : notnull => _context.Services.GetRequiredService<T>();
 
+    /// <summary>The last value written to local storage under the key.</summary>
+    private JSRuntimeInvocation Stored(string key)
+        => _context.JSInterop.Invocations.Last(i => i.Identifier == "localStorage.setItem" && Equals(i.Arguments[0], key));
+
     /// <summary>The reader as MainLayout hosts it: shown, under the dialog provider and the menu state.</summary>
     private IRenderedComponent<IComponent> Open(string reference)
     {
@@ -185,6 +190,16 @@ public sealed class BiblePageTests : IAsyncDisposable
             builder.CloseComponent();
         });
         return host;
+    }
+
+    /// <summary>
+    /// Waits for the last step of opening, the chapter's painting, and for the render that follows
+    /// it, so a click does not land on a button that is being replaced.
+    /// </summary>
+    private static void Settle(IRenderedComponent<IComponent> reader, string selector)
+    {
+        reader.WaitForElement(selector);
+        reader.InvokeAsync(() => { }).Wait();
     }
 
     /// <summary>What BibleRoute does when the address changes: hand its query to the reader.</summary>

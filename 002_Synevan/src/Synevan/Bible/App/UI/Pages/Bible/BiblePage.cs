@@ -423,11 +423,14 @@ public partial class BiblePage : ComponentBase, IAsyncDisposable
         return index >= 0 && index + 1 < _books.Count ? new NavTarget(_books[index + 1].Code, 1, null) : null;
     }
 
-    /// <summary>In scroll mode the next chapter of the book follows on as the reader nears the end.</summary>
+    /// <summary>
+    /// In scroll mode the next chapter of the book follows on as the reader scrolls near the end; a
+    /// chapter that fits on the screen is not scrolled, and leaves it to the buttons at its end.
+    /// </summary>
     private void OnContentScroll(object? sender, ScrollEventArgs e)
     {
         if (!Active || _book is null || LayoutService.Settings.ReaderMode != "scroll" || _lastChapter >= ChapterCount
-            || e.ScrollTop + e.ClientHeight < e.ScrollHeight - ScrollAhead)
+            || e.ScrollTop <= 0 || e.ScrollTop + e.ClientHeight < e.ScrollHeight - ScrollAhead)
         {
             return;
         }
@@ -571,8 +574,7 @@ public partial class BiblePage : ComponentBase, IAsyncDisposable
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", $"reader reader-mode-{settings.ReaderMode} reader-style-{settings.ReaderStyle}"
                                          + (settings.RedLetter ? " red-letter" : null)
-                                         + (_studyOpen && !StudyRight ? " has-study" : null)
-                                         + (_selected.Count > 0 ? " has-selection" : null));
+                                         + (_studyOpen && !StudyRight ? " has-study" : null));
         builder.AddElementReferenceCapture(2, value => _root = value);
 
         // A hidden reader must not take over the title of the page on screen.
@@ -587,24 +589,34 @@ public partial class BiblePage : ComponentBase, IAsyncDisposable
         builder.AddContent(8, Heading);
         builder.CloseElement();
 
-        builder.OpenRegion(9);
+        // The bar, and under it the actions for the selected verses, stay in reach as the text scrolls.
+        builder.OpenElement(9, "div");
+        builder.AddAttribute(10, "class", "reader-head");
+        builder.OpenRegion(11);
         BuildBar(builder);
         builder.CloseRegion();
+        if (_selected.Count > 0)
+        {
+            builder.OpenRegion(12);
+            BuildVerseBar(builder);
+            builder.CloseRegion();
+        }
+        builder.CloseElement();
 
         if (_loading)
         {
-            builder.OpenComponent<MudProgressLinear>(10);
-            builder.AddComponentParameter(11, "Indeterminate", true);
-            builder.AddComponentParameter(12, "Color", Color.Primary);
-            builder.AddComponentParameter(13, "aria-label", "Loading");
+            builder.OpenComponent<MudProgressLinear>(13);
+            builder.AddComponentParameter(14, "Indeterminate", true);
+            builder.AddComponentParameter(15, "Color", Color.Primary);
+            builder.AddComponentParameter(16, "aria-label", "Loading");
             builder.CloseComponent();
         }
         if (_message is not null)
         {
-            builder.OpenComponent<MudAlert>(14);
-            builder.AddComponentParameter(15, "Severity", Severity.Warning);
-            builder.AddComponentParameter(16, "Class", "reader-message my-4");
-            builder.AddAttribute(17, "ChildContent", (RenderFragment)(text => text.AddContent(18, _message)));
+            builder.OpenComponent<MudAlert>(17);
+            builder.AddComponentParameter(18, "Severity", Severity.Warning);
+            builder.AddComponentParameter(19, "Class", "reader-message my-4");
+            builder.AddAttribute(20, "ChildContent", (RenderFragment)(text => text.AddContent(21, _message)));
             builder.CloseComponent();
         }
 
@@ -612,39 +624,32 @@ public partial class BiblePage : ComponentBase, IAsyncDisposable
         {
             if (_studyOpen && StudyRight)
             {
-                builder.OpenComponent<SplitPane>(19);
-                builder.AddComponentParameter(20, "First", (RenderFragment)BuildPassage);
-                builder.AddComponentParameter(21, "Second", (RenderFragment)BuildStudy);
-                builder.AddComponentParameter(22, "Position", _split);
-                builder.AddComponentParameter(23, "PositionChanged", EventCallback.Factory.Create<double>(this, value => _split = value));
+                builder.OpenComponent<SplitPane>(22);
+                builder.AddComponentParameter(23, "First", (RenderFragment)BuildPassage);
+                builder.AddComponentParameter(24, "Second", (RenderFragment)BuildStudy);
+                builder.AddComponentParameter(25, "Position", _split);
+                builder.AddComponentParameter(26, "PositionChanged", EventCallback.Factory.Create<double>(this, value => _split = value));
                 builder.CloseComponent();
             }
             else
             {
-                builder.OpenRegion(24);
+                builder.OpenRegion(27);
                 BuildPassage(builder);
                 builder.CloseRegion();
                 if (_studyOpen)
                 {
-                    builder.OpenRegion(25);
+                    builder.OpenRegion(28);
                     BuildStudy(builder);
                     builder.CloseRegion();
                 }
             }
         }
 
-        if (_selected.Count > 0)
-        {
-            builder.OpenRegion(26);
-            BuildVerseBar(builder);
-            builder.CloseRegion();
-        }
-
-        builder.OpenComponent<BottomSheet>(27);
-        builder.AddComponentParameter(28, "Open", _highlightOpen);
-        builder.AddComponentParameter(29, "OpenChanged", EventCallback.Factory.Create<bool>(this, open => _highlightOpen = open));
-        builder.AddComponentParameter(30, "Title", "Highlight");
-        builder.AddComponentParameter(31, "ChildContent", (RenderFragment)BuildHighlightChoice);
+        builder.OpenComponent<BottomSheet>(29);
+        builder.AddComponentParameter(30, "Open", _highlightOpen);
+        builder.AddComponentParameter(31, "OpenChanged", EventCallback.Factory.Create<bool>(this, open => _highlightOpen = open));
+        builder.AddComponentParameter(32, "Title", "Highlight");
+        builder.AddComponentParameter(33, "ChildContent", (RenderFragment)BuildHighlightChoice);
         builder.CloseComponent();
 
         builder.CloseElement();
