@@ -50,7 +50,7 @@ public class MauiAppTests
     }
 
     [Fact]
-    public void EachWindowGetsTheTitleBarAndItsOwnMainPage()
+    public void EachWindowGetsTheTitleBarAndItsOwnMainPageShowingMainAtApp()
     {
         using var app = MauiProgram.CreateMauiApp();
         var application = app.Services.GetRequiredService<IApplication>();
@@ -62,16 +62,8 @@ public class MauiAppTests
         var titleBar = Assert.IsType<TitleBar>(window.TitleBar);
         Assert.Equal(("Synevan Bible", "Synevan Bible App", "v1.0"), (window.Title, titleBar.Title, titleBar.Subtitle));
         Assert.Equal(Color.FromArgb("#F54E5E"), titleBar.BackgroundColor);
-        Assert.IsType<MainPage>(window.Page);
         Assert.NotSame(window.Page, other.Page);
-    }
-
-    [Fact]
-    public void MainPageShowsMainAtAppInTheHostPage()
-    {
-        var page = new MainPage();
-
-        var webView = Assert.IsType<BlazorWebView>(page.Content);
+        var webView = Assert.IsType<BlazorWebView>(Assert.IsType<MainPage>(window.Page).Content);
         Assert.Equal("wwwroot/index.html", webView.HostPage);
         var root = Assert.Single(webView.RootComponents);
         Assert.Equal(("app", typeof(Main)), (root.Selector, root.ComponentType));

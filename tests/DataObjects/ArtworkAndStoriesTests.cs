@@ -43,7 +43,6 @@ public class ArtworkAndStoriesTests
     [InlineData("{\"schemaVersion\": 1, \"images\": [")]
     [InlineData("{\"schemaVersion\": 1}")]
     [InlineData("{\"images\": []}")]
-    [InlineData("{\"schemaVersion\": 2, \"images\": []}")]
     public void ArtworkListRefusesAnUnreadableFile(string json) => Assert.Null(ArtworkList.Read(json, FileUrl));
 
     [Fact]

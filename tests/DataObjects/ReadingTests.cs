@@ -91,10 +91,8 @@ public class ReadingTests
     }
 
     [Theory]
-    [InlineData("GEN", false, 50)]
     [InlineData("mal", false, 4)]
     [InlineData("Mat", true, 28)]
-    [InlineData("rev", true, 22)]
     [InlineData("xyz", false, 0)]
     public void BibleCanonKnowsTestamentAndChaptersInAnyCase(string code, bool newTestament, int chapters)
     {

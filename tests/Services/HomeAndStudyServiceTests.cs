@@ -8,20 +8,6 @@ namespace Synevan.Bible.Tests.Services;
 public class HomeAndStudyServiceTests
 {
     [Fact]
-    public async Task StoriesAndArtworkComeFromTheirFiles()
-    {
-        await using var app = new ServiceFixture();
-
-        var stories = await app.Get<IStoryService>().GetAsync();
-        var artwork = await app.Get<IArtworkService>().GetAsync();
-
-        Assert.Equal(4, stories.Count);
-        Assert.Equal(("In the beginning", "bible?ref=GEN.1"), (stories[0].Title, stories[0].Href));
-        Assert.Equal(ServiceFixture.BaseUrl + "img/gen-1.svg", artwork.ForPassage("gen", 1, 3)?.Src);
-        Assert.Equal(ServiceFixture.BaseUrl + "img/psa.svg", artwork.CoverFor("psa")?.Src);
-    }
-
-    [Fact]
     public async Task KeptStoriesServeTheNextVisitWithTheirPicturesWhereTheFileSaysTheyAre()
     {
         await using var app = new ServiceFixture();

@@ -172,10 +172,10 @@ public sealed class ServiceFixture : IAsyncDisposable
 }
 
 /// <summary>
-/// IJSRuntime with an in-memory localStorage for Blazored.LocalStorage (the identifiers it invokes); every other
-/// call is answered with the default value.
+/// IJSRuntime with an in-memory localStorage for Blazored.LocalStorage (the identifiers it invokes); a module import
+/// is answered with this runtime, and every other call with the default value.
 /// </summary>
-public sealed class TestJSRuntime : IJSRuntime
+public sealed class TestJSRuntime : IJSRuntime, IJSObjectReference
 {
     public ConcurrentDictionary<string, string> LocalStorage { get; } = new();
 
@@ -196,10 +196,13 @@ public sealed class TestJSRuntime : IJSRuntime
             "localStorage.length" => LocalStorage.Count,
             "eval" when key == "localStorage.length" => LocalStorage.Count,
             "eval" when key == "Object.keys(localStorage)" => LocalStorage.Keys.Order().ToList(),
+            "import" => this,
             _ => null,
         };
         return new(result is TValue value ? value : default!);
     }
+
+    public ValueTask DisposeAsync() => default;
 
     private bool Clear()
     {

@@ -1,71 +1,23 @@
-using System.Net;
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using MudBlazor;
 using Synevan.Bible.App.UI.Components.Controls;
 using Synevan.Bible.App.UI.Components.Study;
 using Synevan.Bible.App.UI.Pages.Bible;
-using Synevan.Bible.Common.Settings;
-using Synevan.Bible.DataObjects.Enums;
 using Synevan.Bible.DataObjects.Menus;
-using Synevan.Bible.Interfaces.Providers;
 using Synevan.Bible.Interfaces.Services;
-using Synevan.Bible.Services.Extensions;
-using Synevan.Bible.Services.Providers;
+using Synevan.Bible.Tests.Support;
 
 namespace Synevan.Bible.Tests.UI;
 
 /// <summary>
 /// The reader through the services as the program registers them, over the content server's sample
-/// data (read from stubs/ContentServer/data by the "collections" client).
+/// data (<see cref="ServiceFixture"/>).
 /// </summary>
-public sealed class BiblePageTests : IAsyncDisposable
+public sealed class BiblePageTests : ScreenContext
 {
-    private const string Server = "http://127.0.0.1:5071/";
-
-    private readonly string _dataFolder = Directory.CreateTempSubdirectory("synevan-reader-").FullName;
-    private readonly BunitContext _context = new();
-
-    public BiblePageTests()
-    {
-        SettingProvider.Initialize(new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?>
-            {
-                ["rbaApi:Url"] = Server,
-                ["BibleClientConfig:Collections:0:Id"] = "official",
-                ["BibleClientConfig:Collections:0:Name"] = "Official",
-                ["BibleClientConfig:Collections:0:ManifestUrl"] = Server + "manifest.json",
-                ["BibleClientConfig:Collections:0:Access"] = "Public",
-                ["BibleClientConfig:ArtworkUrl"] = Server + "artwork.json",
-                ["BibleClientConfig:StoriesUrl"] = Server + "stories.json",
-                ["BibleClientConfig:CollectionDataEndpoint"] = Server,
-            })
-            .Build());
-
-        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
-        _context.JSInterop.Mode = JSRuntimeMode.Loose;
-        var services = _context.Services;
-        services.RegisterConfig()
-            .RegisterAuthentication()
-            .RegisterHttpClients()
-            .RegisterInsights("rab", "App")
-            .RegisterServices();
-        services.AddSingleton<IPlatformService, TestPlatform>();
-        services.AddScoped<IBibleStorageProvider>(sp =>
-            new BibleFileProvider(sp.GetRequiredService<ILogger<BibleFileProvider>>(), _dataFolder));
-        services.AddHttpClient("collections").ConfigurePrimaryHttpMessageHandler(() => new SampleData());
-    }
-
-    public async ValueTask DisposeAsync()
-    {
-        await _context.DisposeAsync();
-        Directory.Delete(_dataFolder, recursive: true);
-    }
-
     [Fact]
     public void ALinkOpensTheChapterAtItsVerse()
     {
@@ -81,7 +33,7 @@ public sealed class BiblePageTests : IAsyncDisposable
             var last = Service<IReadingHistoryStore>().GetAsync().Result[0];
             Assert.Equal(("jhn", 3, (int?)16, "official:eng_bsb"), (last.Book, last.Chapter, last.Verse, last.Translation));
         });
-        Assert.Contains("official:eng_bsb", (string)Stored("Reader_Position").Arguments[1]!);
+        Assert.Contains("official:eng_bsb", _app.Js.LocalStorage["Reader_Position"]);
     }
 
     [Fact]
@@ -133,7 +85,7 @@ public sealed class BiblePageTests : IAsyncDisposable
         reader.WaitForAssertion(() => Assert.Equal("The Word was there first.", reader.Find(".reader-verse-note").TextContent));
         var mark = Service<IMarkStore>().Find("jhn", 1, 1);
         Assert.Equal(("yellow", "fill", "The Word was there first."), (mark?.Colour, mark?.Style, mark?.Note));
-        Assert.Contains("The Word was there first.", (string)Stored("Reader_Marks").Arguments[1]!);
+        Assert.Contains("The Word was there first.", _app.Js.LocalStorage["Reader_Marks"]);
     }
 
     [Fact]
@@ -163,10 +115,6 @@ public sealed class BiblePageTests : IAsyncDisposable
     }
 
     private T Service<T>() where T : notnull => _context.Services.GetRequiredService<T>();
-
-    /// <summary>The last value written to local storage under the key.</summary>
-    private JSRuntimeInvocation Stored(string key)
-        => _context.JSInterop.Invocations.Last(i => i.Identifier == "localStorage.setItem" && Equals(i.Arguments[0], key));
 
     /// <summary>The reader as MainLayout hosts it: shown, under the dialog provider and the menu state.</summary>
     private IRenderedComponent<IComponent> Open(string reference)
@@ -214,37 +162,5 @@ public sealed class BiblePageTests : IAsyncDisposable
     {
         var page = reader.FindComponent<BiblePage>();
         return page.InvokeAsync(() => page.Instance.OnVerseTapped(verse, new AnchorRect(0, 0, 0, 0)));
-    }
-
-    private sealed class TestPlatform : IPlatformService
-    {
-        public PlatformType Type => PlatformType.MAUI;
-    }
-
-    /// <summary>Answers every request from the content server's data folder, as the server does.</summary>
-    private sealed class SampleData : HttpMessageHandler
-    {
-        private static readonly string Root = FindRoot();
-
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            var path = Path.Combine(Root, request.RequestUri!.AbsolutePath.TrimStart('/'));
-            return Task.FromResult(File.Exists(path)
-                ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(File.ReadAllText(path)) }
-                : new HttpResponseMessage(HttpStatusCode.NotFound));
-        }
-
-        private static string FindRoot()
-        {
-            for (var folder = new DirectoryInfo(AppContext.BaseDirectory); folder is not null; folder = folder.Parent)
-            {
-                var data = Path.Combine(folder.FullName, "stubs", "ContentServer", "data");
-                if (Directory.Exists(data))
-                {
-                    return data;
-                }
-            }
-            throw new DirectoryNotFoundException("stubs/ContentServer/data");
-        }
     }
 }

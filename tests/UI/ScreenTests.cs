@@ -15,23 +15,8 @@ namespace Synevan.Bible.Tests.UI;
 /// The screens as the program shows them: <see cref="Main"/> (the router, with MainLayout) at an address,
 /// over the services as the program joins them (<see cref="ServiceFixture"/>).
 /// </summary>
-public sealed class ScreenTests : IAsyncDisposable
+public sealed class ScreenTests : ScreenContext
 {
-    private readonly ServiceFixture _app = new();
-    private readonly BunitContext _context = new();
-
-    public ScreenTests()
-    {
-        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
-        _app.AddTo(_context.Services);
-    }
-
-    public async ValueTask DisposeAsync()
-    {
-        await _context.DisposeAsync();
-        await _app.DisposeAsync();
-    }
-
     [Fact]
     public async Task HomeShowsTodaysVerseRecentReadingAndStories()
     {
