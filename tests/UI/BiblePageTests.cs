@@ -37,12 +37,12 @@ public sealed class BiblePageTests : ScreenContext
     }
 
     [Fact]
-    public void NextChapterOpensTheFollowingOne()
+    public async Task NextChapterOpensTheFollowingOne()
     {
         var reader = Open("GEN.1");
         Settle(reader, ".reader-art[aria-label='Painting: The creation']");
 
-        reader.Find("button[aria-label='Next chapter']").Click();
+        await reader.Find("button[aria-label='Next chapter']").ClickAsync(new());
         Assert.EndsWith("bible?ref=GEN.2&v=BSB", Service<NavigationManager>().Uri);
 
         Follow(reader);
@@ -91,16 +91,17 @@ public sealed class BiblePageTests : ScreenContext
     [Fact]
     public async Task TheStudyPanelOpensForASelectedVerse()
     {
-        var reader = Open("JHN.3");
-        reader.WaitForElement("[data-verse='3:16']");
+        var reader = Open("JHN.1");
+        Settle(reader, ".reader-art");
 
-        await Tap(reader, "3:16");
+        await Tap(reader, "1:1");
 
         var panel = reader.FindComponent<VerseStudyPanel>();
-        Assert.Equal([16], panel.Instance.Verses);
-        reader.WaitForAssertion(() => Assert.Contains("sums up the gospel", panel.Find(".verse-study").TextContent));
-        panel.FindAll("button").First(b => b.TextContent.StartsWith("Romans 5:8")).Click();
-        Assert.EndsWith("bible?ref=ROM.5.8&v=BSB", Service<NavigationManager>().Uri);
+        Assert.Equal([1], panel.Instance.Verses);
+        reader.WaitForAssertion(() => Assert.Contains("already there in the beginning", panel.Find(".verse-study").TextContent));
+        Settle(reader, ".verse-study-ref");
+        await panel.FindAll("button").First(b => b.TextContent.StartsWith("Hebrews 1:2")).ClickAsync(new());
+        Assert.EndsWith("bible?ref=HEB.1.2&v=BSB", Service<NavigationManager>().Uri);
     }
 
     [Theory]
