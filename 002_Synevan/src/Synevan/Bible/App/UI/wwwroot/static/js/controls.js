@@ -1,17 +1,21 @@
-// Shared controls: bottom sheet, split pane, verse taps and reveal. Each attach keeps its cleanup
-// under the element it was attached to, so detach(el) serves every caller and ignores unknown ones.
-const cleanups = new WeakMap();
+// Shared controls: bottom sheet, split pane, verse taps and reveal. Each attach keeps the abort
+// controller of its listeners under the element it was attached to, so detach(el) serves every
+// caller and ignores unknown ones.
+const listeners = new WeakMap();
 
-function keep(el, cleanup) {
+// Ends what was attached to el before, and answers the signal that ends what is attached now.
+function listening(el) {
     detach(el);
-    cleanups.set(el, cleanup);
+    const controller = new AbortController();
+    listeners.set(el, controller);
+    return controller.signal;
 }
 
 export function detach(el) {
-    const cleanup = el && cleanups.get(el);
-    if (cleanup) {
-        cleanups.delete(el);
-        cleanup();
+    const controller = el && listeners.get(el);
+    if (controller) {
+        listeners.delete(el);
+        controller.abort();
     }
 }
 
@@ -59,18 +63,12 @@ export function attachSheet(sheet, handle, dotnetRef) {
         }
     };
     handle.style.touchAction = 'none';
-    sheet.addEventListener('pointerdown', down);
-    window.addEventListener('pointermove', move);
-    window.addEventListener('pointerup', up);
-    window.addEventListener('pointercancel', up);
-    sheet.addEventListener('keydown', trap);
-    keep(sheet, () => {
-        sheet.removeEventListener('pointerdown', down);
-        window.removeEventListener('pointermove', move);
-        window.removeEventListener('pointerup', up);
-        window.removeEventListener('pointercancel', up);
-        sheet.removeEventListener('keydown', trap);
-    });
+    const signal = listening(sheet);
+    sheet.addEventListener('pointerdown', down, { signal });
+    window.addEventListener('pointermove', move, { signal });
+    window.addEventListener('pointerup', up, { signal });
+    window.addEventListener('pointercancel', up, { signal });
+    sheet.addEventListener('keydown', trap, { signal });
 }
 
 // Drag the divider: --split follows the pointer and the final percentage (20-80) goes to .NET.
@@ -100,16 +98,11 @@ export function attachSplit(container, divider, dotnetRef, vertical) {
             position = null;
         }
     };
-    divider.addEventListener('pointerdown', down);
-    divider.addEventListener('pointermove', move);
-    divider.addEventListener('pointerup', up);
-    divider.addEventListener('pointercancel', up);
-    keep(container, () => {
-        divider.removeEventListener('pointerdown', down);
-        divider.removeEventListener('pointermove', move);
-        divider.removeEventListener('pointerup', up);
-        divider.removeEventListener('pointercancel', up);
-    });
+    const signal = listening(container);
+    divider.addEventListener('pointerdown', down, { signal });
+    divider.addEventListener('pointermove', move, { signal });
+    divider.addEventListener('pointerup', up, { signal });
+    divider.addEventListener('pointercancel', up, { signal });
 }
 
 // Scrolls the element the selector names (inside root) into view.
@@ -126,6 +119,5 @@ export function observeTaps(passage, dotnetRef) {
         dotnetRef.invokeMethodAsync('OnVerseTapped', el.dataset.verse,
             { top: r.top + window.scrollY, left: r.left + window.scrollX, width: r.width, height: r.height });
     };
-    passage.addEventListener('click', click);
-    keep(passage, () => passage.removeEventListener('click', click));
+    passage.addEventListener('click', click, { signal: listening(passage) });
 }

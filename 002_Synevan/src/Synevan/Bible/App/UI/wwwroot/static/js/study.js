@@ -30,18 +30,13 @@ export function attachStudy(panel, handle, body, dotnetRef) {
         dotnetRef.invokeMethodAsync('OnNoteReference', link.dataset.ref);
     };
     handle.style.touchAction = 'none';
-    handle.addEventListener('pointerdown', down);
-    handle.addEventListener('pointermove', move);
-    handle.addEventListener('pointerup', up);
-    handle.addEventListener('pointercancel', up);
-    body.addEventListener('click', click);
-    state = () => {
-        handle.removeEventListener('pointerdown', down);
-        handle.removeEventListener('pointermove', move);
-        handle.removeEventListener('pointerup', up);
-        handle.removeEventListener('pointercancel', up);
-        body.removeEventListener('click', click);
-    };
+    state = new AbortController();
+    const signal = state.signal;
+    handle.addEventListener('pointerdown', down, { signal });
+    handle.addEventListener('pointermove', move, { signal });
+    handle.addEventListener('pointerup', up, { signal });
+    handle.addEventListener('pointercancel', up, { signal });
+    body.addEventListener('click', click, { signal });
 }
 
 // Keeps the selected verses in sight above the bottom dock, or beside the right one.
@@ -57,6 +52,6 @@ export function revealSelection(panel) {
 }
 
 export function detachStudy() {
-    state?.();
+    state?.abort();
     state = null;
 }
