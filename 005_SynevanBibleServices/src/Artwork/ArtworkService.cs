@@ -6,13 +6,15 @@ using Synevan.Bible.DataObjects.Artwork;
 using Synevan.Bible.DataObjects.Configs;
 using Synevan.Bible.Interfaces.Providers;
 using Synevan.Bible.Interfaces.Services;
+using Synevan.Bible.Services.Stories;
 
 namespace Synevan.Bible.Services.Artwork;
 
 /// <summary>
 /// Produces <see cref="IArtworkService"/> - the artwork file, fetched from
-/// <see cref="BibleClientConfig.ArtworkUrl"/> and kept for a day as the stories are, falling back
-/// to the store, and to no artwork at all rather than null or an error.
+/// <see cref="BibleClientConfig.ArtworkUrl"/> and kept for a day as the stories are (with
+/// <see cref="StoryService"/>'s record of when it was checked), falling back to the store, and to
+/// no artwork at all rather than null or an error.
 /// </summary>
 public sealed class ArtworkService(
     IHttpClientFactory httpClientFactory,
@@ -45,7 +47,7 @@ public sealed class ArtworkService(
             if (!Uri.TryCreate(options.Value.ArtworkUrl, UriKind.Absolute, out Uri? url))
                 return ArtworkIndex.Empty;
 
-            DateTimeOffset checkedAt = ReadCheckedAt(await storage.Get(StorageGroup, MetaKey));
+            DateTimeOffset checkedAt = StoryService.ReadCheckedAt(await storage.Get(StorageGroup, MetaKey));
             if (DateTimeOffset.UtcNow - checkedAt >= MaxAge)
             {
                 try
@@ -77,20 +79,6 @@ public sealed class ArtworkService(
         _gate.Dispose();
     }
 
-    private static DateTimeOffset ReadCheckedAt(string? json)
-    {
-        try
-        {
-            return string.IsNullOrWhiteSpace(json)
-                ? DateTimeOffset.MinValue
-                : JsonSerializer.Deserialize<CacheMeta>(json)?.CheckedAt ?? DateTimeOffset.MinValue;
-        }
-        catch (JsonException)
-        {
-            return DateTimeOffset.MinValue;
-        }
-    }
-
     /// <summary>
     /// Fetches the artwork file and stores it when it can be read.
     /// </summary>
@@ -118,9 +106,7 @@ public sealed class ArtworkService(
         }
 
         await storage.Save(StorageGroup, ArtworkKey, json);
-        await storage.Save(StorageGroup, MetaKey, JsonSerializer.Serialize(new CacheMeta(DateTimeOffset.UtcNow)));
+        await storage.Save(StorageGroup, MetaKey, JsonSerializer.Serialize(new StoryService.CacheMeta(DateTimeOffset.UtcNow)));
         return artwork;
     }
-
-    private sealed record CacheMeta(DateTimeOffset CheckedAt);
 }

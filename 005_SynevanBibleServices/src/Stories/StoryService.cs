@@ -101,7 +101,7 @@ public sealed class StoryService(
     /// </summary>
     /// <param name="json">The stored record, if any.</param>
     /// <returns>When the file was last checked.</returns>
-    private static DateTimeOffset ReadCheckedAt(string? json)
+    internal static DateTimeOffset ReadCheckedAt(string? json)
     {
         try
         {
@@ -161,5 +161,5 @@ public sealed class StoryService(
     /// Records when the stories file was last checked.
     /// </summary>
     /// <param name="CheckedAt">When it was checked.</param>
-    private sealed record CacheMeta(DateTimeOffset CheckedAt);
+    internal sealed record CacheMeta(DateTimeOffset CheckedAt);
 }
