@@ -280,7 +280,7 @@ public class BiblePacks : ComponentBase, IDisposable {
     private PackState StateOf(CatalogueTranslation translation) => _states.GetValueOrDefault(translation.Key) ?? PackState.Empty;
 
     /// <summary>Size and date words that a row can't get wrong: an 8k file is "8 KB", not "8192".</summary>
-    private static string FormatSize(long bytes) => bytes switch {
+    internal static string FormatSize(long bytes) => bytes switch {
         >= 1024 * 1024 => (bytes / (1024d * 1024d)).ToString("0.0", System.Globalization.CultureInfo.CurrentCulture) + " MB",
         >= 1024        => (bytes / 1024d).ToString("0", System.Globalization.CultureInfo.CurrentCulture) + " KB",
         _              => bytes.ToString(System.Globalization.CultureInfo.CurrentCulture) + " B",
