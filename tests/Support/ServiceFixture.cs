@@ -179,6 +179,9 @@ public sealed class TestJSRuntime : IJSRuntime, IJSObjectReference
 {
     public ConcurrentDictionary<string, string> LocalStorage { get; } = new();
 
+    /// <summary>When set, each call is answered after a yield, as a browser's script answers the circuit.</summary>
+    public bool AnswersLater { get; set; }
+
     public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) =>
         InvokeAsync<TValue>(identifier, CancellationToken.None, args);
 
@@ -199,7 +202,14 @@ public sealed class TestJSRuntime : IJSRuntime, IJSObjectReference
             "import" => this,
             _ => null,
         };
-        return new(result is TValue value ? value : default!);
+        var answer = result is TValue value ? value : default!;
+        return AnswersLater ? Later(answer) : new(answer);
+    }
+
+    private static async ValueTask<TValue> Later<TValue>(TValue answer)
+    {
+        await Task.Yield();
+        return answer;
     }
 
     public ValueTask DisposeAsync() => default;

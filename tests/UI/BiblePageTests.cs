@@ -3,6 +3,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
+using Synevan.Bible.App.UI;
 using Synevan.Bible.App.UI.Components.Controls;
 using Synevan.Bible.App.UI.Components.Study;
 using Synevan.Bible.App.UI.Pages.Bible;
@@ -102,6 +103,25 @@ public sealed class BiblePageTests : ScreenContext
         Settle(reader, ".verse-study-ref");
         await panel.FindAll("button").First(b => b.TextContent.StartsWith("Hebrews 1:2")).ClickAsync(new());
         Assert.EndsWith("bible?ref=HEB.1.2&v=BSB", Service<NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public async Task WithTheStudyPanelOnTheRightTheNextChapterOpens()
+    {
+        // As the app joins it: the router's BibleRoute hands the address to the reader that MainLayout keeps.
+        Service<NavigationManager>().NavigateTo("bible?ref=JHN.1&v=BSB");
+        IRenderedComponent<IComponent> app = _context.Render<Main>();
+        Settle(app, ".reader-art");
+        await Tap(app, "1:1");
+        await app.Find("button[aria-label='Study notes']").ClickAsync(new());
+        await app.WaitForElement("button[aria-label='Dock the study panel on the right']").ClickAsync(new());
+        Settle(app, ".split .verse-study");
+        _app.Js.AnswersLater = true;
+
+        // Next chapter's address, as the browser sends it back to the circuit: on its own, after the click.
+        await app.InvokeAsync(() => Service<NavigationManager>().NavigateTo("bible?ref=JHN.2&v=BSB"));
+
+        app.WaitForAssertion(() => Assert.Equal("John 2", app.Find(".reader-passage-button").TextContent));
     }
 
     [Theory]

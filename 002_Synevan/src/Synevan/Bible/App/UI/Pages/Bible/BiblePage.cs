@@ -714,6 +714,11 @@ public partial class BiblePage : ComponentBase, IAsyncDisposable
 
     private void BuildPassage(RenderTreeBuilder builder)
     {
+        // The split pane renders this on its own, and may do so after OpenAsync has let go of the book.
+        if (_book is null)
+        {
+            return;
+        }
         var settings = LayoutService.Settings;
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "reader-passage");
