@@ -35,6 +35,41 @@ public sealed class ScreenTests : ScreenContext
     }
 
     [Fact]
+    public async Task RecentViewAllListsEveryPlaceReadAndSaysWhenThereIsNone()
+    {
+        var history = _app.Get<IReadingHistoryStore>();
+        await history.AddAsync(new("official:eng_bsb", "BSB", "gen", 1, 50, "Genesis 1"));
+        await history.AddAsync(new("official:eng_bsb", "BSB", "rom", 8, 16, "Romans 8"));
+        await history.AddAsync(new("official:eng_bsb", "BSB", "psa", 23, 150, "Psalm 23", 4));
+        var page = Open("/");
+        Navigate(page.WaitForElement("[aria-label='Recent'] a.home-section-all").GetAttribute("href")!);
+
+        page.WaitForAssertion(() => Assert.Equal(["Psalm 23", "Romans 8", "Genesis 1"], page.FindAll(".home-list .home-card-title").Select(t => t.TextContent)));
+        Assert.Equal("BSB · chapter 23 of 150", page.Find(".home-list .home-card-subtitle").TextContent);
+        Assert.Equal("bible?ref=PSA.23.4&v=BSB", page.Find(".home-list a.home-card").GetAttribute("href"));
+
+        Navigate("settings/data");
+        page.WaitForAssertion(() => page.FindAll("button").Single(b => b.TextContent == "Clear history").Click());
+        Navigate("history");
+        page.WaitForAssertion(() => Assert.Contains("Nothing read yet", page.Markup));
+        Assert.Empty(page.FindAll(".home-card"));
+    }
+
+    [Fact]
+    public void StoriesViewAllListsEveryStory()
+    {
+        var page = Open("/");
+        Navigate(page.WaitForElement("[aria-label='Stories'] a.home-section-all").GetAttribute("href")!);
+
+        var stories = System.Text.Json.JsonDocument.Parse(ServiceFixture.Read("stories.json")).RootElement.GetProperty("stories")
+            .EnumerateArray().Select(s => (s.GetProperty("title").GetString(), s.GetProperty("href").GetString())).ToList();
+        page.WaitForAssertion(() => Assert.Equal(stories, page.FindAll(".home-list a.home-card")
+            .Select(a => ((string?)a.QuerySelector(".home-card-title")!.TextContent, a.GetAttribute("href")))));
+        Assert.True(stories.Count > 4);
+        Assert.All(page.FindAll(".home-list .home-card-image img"), img => Assert.StartsWith(ServiceFixture.BaseUrl + "img/", img.GetAttribute("src")));
+    }
+
+    [Fact]
     public void SettingsListsTheGroupsAndOpensEachSection()
     {
         var settings = Open("settings");

@@ -225,13 +225,7 @@ namespace Synevan.Bible.App.UI.Pages
                     // RecentCount caps the rest at 10.
                     foreach (var entry in _history.Skip(1).Take(RecentCount))
                     {
-                        row.OpenComponent<HomeCard>(69);
-                        row.AddComponentParameter(70, "ShowImage", false);
-                        row.AddComponentParameter(71, "Title", entry.Title);
-                        row.AddComponentParameter(72, "Subtitle", PlaceDetail(entry));
-                        row.AddComponentParameter(73, "Href", entry.Href);
-                        row.AddComponentParameter(74, "Progress", (int?)entry.Progress);
-                        row.CloseComponent();
+                        BuildHistoryCard(row, entry);
                     }
                 }));
                 builder.CloseComponent();
@@ -248,30 +242,7 @@ namespace Synevan.Bible.App.UI.Pages
                 {
                     foreach (var story in _stories.Take(StoryCount))
                     {
-                        // A story without a picture, or with images turned off, gets a plain card,
-                        // not an empty image frame.
-                        if (string.IsNullOrEmpty(story.ImageUrl) || !LayoutService.Settings.ShowImages)
-                        {
-                            row.OpenComponent<HomeCard>(79);
-                            row.AddComponentParameter(80, "ShowImage", false);
-                            row.AddComponentParameter(81, "Title", story.Title);
-                            row.AddComponentParameter(82, "Subtitle", story.Summary);
-                            row.AddComponentParameter(83, "Href", story.Href);
-                            row.CloseComponent();
-                        }
-                        else
-                        {
-                            row.OpenComponent<HomeCard>(84);
-                            row.AddComponentParameter(85, "Title", story.Title);
-                            row.AddComponentParameter(86, "Subtitle", story.Summary);
-                            row.AddComponentParameter(87, "Href", story.Href);
-                            row.AddComponentParameter(88, "ImageUrl", story.ImageUrl);
-                            // From and To share one flat colour, so the placeholder is solid, not
-                            // a gradient.
-                            row.AddComponentParameter(89, "From", FlatBehindPicture);
-                            row.AddComponentParameter(90, "To", FlatBehindPicture);
-                            row.CloseComponent();
-                        }
+                        BuildStoryCard(row, story, LayoutService.Settings.ShowImages);
                     }
                 }));
                 builder.CloseComponent();
@@ -315,6 +286,47 @@ namespace Synevan.Bible.App.UI.Pages
             }
 
             builder.CloseElement();
+        }
+
+        /// <summary>A place in the history as the Recent row shows it; the history page lists the same cards.</summary>
+        internal static void BuildHistoryCard(RenderTreeBuilder row, ReadingHistoryEntry entry)
+        {
+            row.OpenComponent<HomeCard>(69);
+            row.AddComponentParameter(70, "ShowImage", false);
+            row.AddComponentParameter(71, "Title", entry.Title);
+            row.AddComponentParameter(72, "Subtitle", PlaceDetail(entry));
+            row.AddComponentParameter(73, "Href", entry.Href);
+            row.AddComponentParameter(74, "Progress", (int?)entry.Progress);
+            row.CloseComponent();
+        }
+
+        /// <summary>A story as the Stories row shows it; the stories page lists the same cards.</summary>
+        internal static void BuildStoryCard(RenderTreeBuilder row, Story story, bool showImages)
+        {
+            // A story without a picture, or with images turned off, gets a plain card,
+            // not an empty image frame.
+            if (string.IsNullOrEmpty(story.ImageUrl) || !showImages)
+            {
+                row.OpenComponent<HomeCard>(79);
+                row.AddComponentParameter(80, "ShowImage", false);
+                row.AddComponentParameter(81, "Title", story.Title);
+                row.AddComponentParameter(82, "Subtitle", story.Summary);
+                row.AddComponentParameter(83, "Href", story.Href);
+                row.CloseComponent();
+            }
+            else
+            {
+                row.OpenComponent<HomeCard>(84);
+                row.AddComponentParameter(85, "Title", story.Title);
+                row.AddComponentParameter(86, "Subtitle", story.Summary);
+                row.AddComponentParameter(87, "Href", story.Href);
+                row.AddComponentParameter(88, "ImageUrl", story.ImageUrl);
+                // From and To share one flat colour, so the placeholder is solid, not
+                // a gradient.
+                row.AddComponentParameter(89, "From", FlatBehindPicture);
+                row.AddComponentParameter(90, "To", FlatBehindPicture);
+                row.CloseComponent();
+            }
         }
 
         /// <summary>
