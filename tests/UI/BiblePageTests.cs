@@ -28,6 +28,7 @@ public sealed class BiblePageTests : ScreenContext
             Assert.Contains("For God so loved the world", reader.Find("[data-v='3:16']").TextContent));
         Assert.All(reader.FindAll("[data-verse='3:16']"), verse => Assert.Contains("is-target", verse.ClassName));
         Assert.Equal("John 3", reader.Find(".reader-passage-button").TextContent);
+        Assert.Equal("The Berean Standard Bible, dedicated to the public domain. · Public Domain", reader.Find(".reader-attribution").TextContent);
         // The chapter goes into the history at the verse opened, and the version is kept.
         reader.WaitForAssertion(() =>
         {
@@ -66,6 +67,7 @@ public sealed class BiblePageTests : ScreenContext
         Follow(reader);
         reader.WaitForAssertion(() =>
             Assert.Contains("En el principio era el Verbo", reader.Find("[data-v='1:1']").TextContent));
+        Assert.Equal("Reina-Valera 1909, public domain. · Public Domain", reader.Find(".reader-attribution").TextContent);
     }
 
     [Fact]

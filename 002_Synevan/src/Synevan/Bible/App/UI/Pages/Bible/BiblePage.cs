@@ -764,6 +764,32 @@ public partial class BiblePage : ComponentBase, IAsyncDisposable
         }
         builder.CloseElement();
 
+        // The translation's copyright and licences, as the About page says the reader shows them.
+        var attribution = _translation?.Attribution;
+        var licences = string.Join(", ", (_translation?.LicenseKeys ?? [])
+            .Select(key => _catalogue?.Licenses.GetValueOrDefault(key)?.Name).OfType<string>());
+        if (!string.IsNullOrEmpty(attribution) || licences.Length > 0)
+        {
+            builder.OpenElement(22, "p");
+            builder.AddAttribute(23, "class", "reader-attribution");
+            if (!string.IsNullOrEmpty(attribution) && !string.IsNullOrEmpty(_translation!.AttributionUrl))
+            {
+                builder.OpenElement(24, "a");
+                builder.AddAttribute(25, "href", _translation.AttributionUrl);
+                builder.AddAttribute(26, "target", "_blank");
+                builder.AddAttribute(27, "rel", "noopener");
+                builder.AddContent(28, attribution);
+                builder.CloseElement();
+            }
+            else
+            {
+                builder.AddContent(29, attribution);
+            }
+            builder.AddContent(30, !string.IsNullOrEmpty(attribution) && licences.Length > 0 ? " · " : null);
+            builder.AddContent(31, licences);
+            builder.CloseElement();
+        }
+
         builder.CloseElement();
     }
 
