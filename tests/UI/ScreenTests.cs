@@ -4,7 +4,9 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Synevan.Bible.App.UI;
+using Synevan.Bible.App.UI.Components.Controls;
 using Synevan.Bible.App.UI.Components.Settings;
+using Synevan.Bible.App.UI.Pages.Spike;
 using Synevan.Bible.DataObjects.Models.Notifications;
 using Synevan.Bible.Interfaces.Services;
 using Synevan.Bible.Tests.Support;
@@ -154,6 +156,25 @@ public sealed class ScreenTests : ScreenContext
         page.Find("input[aria-label='Words to find']").Input("zzyzx");
         page.WaitForAssertion(() => Assert.Contains("No verses have \"zzyzx\".", page.Markup));
         Assert.Empty(page.FindAll(".search-hit"));
+    }
+
+    [Fact]
+    public async Task TheSpikesActionBarOpensTheNoteAndSavesIt()
+    {
+        var page = Open("spike");
+        var spike = page.FindComponent<SpikePage>();
+
+        // What controls.js reports when verse 3 is tapped.
+        await spike.InvokeAsync(() => spike.Instance.OnVerseTapped("3", new AnchorRect(200, 30, 400, 24)));
+        Assert.Equal("top:224px;left:30px", page.Find(".spike-bar").GetAttribute("style"));
+        page.FindAll(".spike-bar button").Single(b => b.TextContent == "Note").Click();
+        page.WaitForElement(".mud-dialog textarea").Change("test");
+        page.FindAll(".mud-dialog button").Single(b => b.TextContent == "Save").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Saved note on verse 3: test", page.Markup));
+        Assert.Empty(page.FindAll(".mud-dialog"));
+        page.Find(".spike-bar button[aria-label='Close the action bar']").Click();
+        Assert.Empty(page.FindAll(".spike-bar"));
     }
 
     [Fact]
