@@ -1,7 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using Microsoft.AspNetCore.Components.Web;
-using MudBlazor;
 using Synevan.Bible.App.UI.Shared.Layouts;
 using Synevan.Bible.DataObjects.Reading;
 using Synevan.Bible.Interfaces.Services;
@@ -23,30 +21,15 @@ public class HistoryPage : ComponentBase
     protected override async Task OnInitializedAsync() => _history = await History.GetAsync();
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
-    {
-        builder.OpenComponent<PageTitle>(0);
-        builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(2, "Synevan | Recent")));
-        builder.CloseComponent();
-
-        builder.OpenComponent<MudText>(3);
-        builder.AddComponentParameter(4, "Typo", Typo.h5);
-        builder.AddComponentParameter(5, "HtmlTag", "h1");
-        builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(text => text.AddContent(7, "Recent")));
-        builder.CloseComponent();
-
-        if (_history is { Count: 0 })
+        => HomePage.BuildViewAll(builder, "Recent", _history is not { } history ? null : list =>
         {
-            builder.AddMarkupContent(8, "<p>Nothing read yet: the chapters you read are listed here.</p>");
-        }
-        else if (_history is not null)
-        {
-            builder.OpenElement(9, "div");
-            builder.AddAttribute(10, "class", "home-list");
-            foreach (var entry in _history)
+            if (history.Count == 0)
             {
-                HomePage.BuildHistoryCard(builder, entry);
+                list.AddMarkupContent(0, "<p>Nothing read yet: the chapters you read are listed here.</p>");
             }
-            builder.CloseElement();
-        }
-    }
+            foreach (var entry in history)
+            {
+                HomePage.BuildHistoryCard(list, entry);
+            }
+        });
 }

@@ -288,6 +288,31 @@ namespace Synevan.Bible.App.UI.Pages
             builder.CloseElement();
         }
 
+        /// <summary>
+        /// The page behind a row's "View all" (<see cref="HistoryPage"/>, <see cref="StoriesPage"/>):
+        /// its title, then its cards in rows that wrap, once they have loaded.
+        /// </summary>
+        internal static void BuildViewAll(RenderTreeBuilder builder, string title, RenderFragment? cards)
+        {
+            builder.OpenComponent<PageTitle>(0);
+            builder.AddAttribute(1, "ChildContent", (RenderFragment)(text => text.AddContent(2, "Synevan | " + title)));
+            builder.CloseComponent();
+
+            builder.OpenComponent<MudText>(3);
+            builder.AddComponentParameter(4, "Typo", Typo.h5);
+            builder.AddComponentParameter(5, "HtmlTag", "h1");
+            builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(text => text.AddContent(7, title)));
+            builder.CloseComponent();
+
+            if (cards is not null)
+            {
+                builder.OpenElement(8, "div");
+                builder.AddAttribute(9, "class", "home-list");
+                builder.AddContent(10, cards);
+                builder.CloseElement();
+            }
+        }
+
         /// <summary>A place in the history as the Recent row shows it; the history page lists the same cards.</summary>
         internal static void BuildHistoryCard(RenderTreeBuilder row, ReadingHistoryEntry entry)
         {

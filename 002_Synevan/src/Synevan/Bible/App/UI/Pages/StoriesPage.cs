@@ -1,7 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using Microsoft.AspNetCore.Components.Web;
-using MudBlazor;
 using Synevan.Bible.App.UI.Shared.Layouts;
 using Synevan.Bible.DataObjects.Stories;
 using Synevan.Bible.Interfaces.Services;
@@ -23,26 +21,11 @@ public class StoriesPage : ComponentBase
     protected override async Task OnInitializedAsync() => _stories = await Stories.GetAsync();
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
-    {
-        builder.OpenComponent<PageTitle>(0);
-        builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(2, "Synevan | Stories")));
-        builder.CloseComponent();
-
-        builder.OpenComponent<MudText>(3);
-        builder.AddComponentParameter(4, "Typo", Typo.h5);
-        builder.AddComponentParameter(5, "HtmlTag", "h1");
-        builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(text => text.AddContent(7, "Stories")));
-        builder.CloseComponent();
-
-        if (_stories is not null)
+        => HomePage.BuildViewAll(builder, "Stories", _stories is not { } stories ? null : list =>
         {
-            builder.OpenElement(8, "div");
-            builder.AddAttribute(9, "class", "home-list");
-            foreach (var story in _stories)
+            foreach (var story in stories)
             {
-                HomePage.BuildStoryCard(builder, story, LayoutService.Settings.ShowImages);
+                HomePage.BuildStoryCard(list, story, LayoutService.Settings.ShowImages);
             }
-            builder.CloseElement();
-        }
-    }
+        });
 }
