@@ -764,15 +764,16 @@ public partial class BiblePage : ComponentBase, IAsyncDisposable
         }
         builder.CloseElement();
 
-        // The translation's copyright and licences, as the About page says the reader shows them.
-        var attribution = _translation?.Attribution;
-        var licences = string.Join(", ", (_translation?.LicenseKeys ?? [])
-            .Select(key => _catalogue?.Licenses.GetValueOrDefault(key)?.Name).OfType<string>());
+        // The translation's copyright and licences, as the About page says the reader shows them. A book is
+        // only loaded for a translation, so with the passage there is one.
+        var attribution = _translation!.Attribution;
+        var licences = string.Join(", ", _translation.LicenseKeys
+            .Select(key => _catalogue!.Licenses.GetValueOrDefault(key)?.Name).OfType<string>());
         if (!string.IsNullOrEmpty(attribution) || licences.Length > 0)
         {
             builder.OpenElement(22, "p");
             builder.AddAttribute(23, "class", "reader-attribution");
-            if (!string.IsNullOrEmpty(attribution) && !string.IsNullOrEmpty(_translation!.AttributionUrl))
+            if (!string.IsNullOrEmpty(attribution) && !string.IsNullOrEmpty(_translation.AttributionUrl))
             {
                 builder.OpenElement(24, "a");
                 builder.AddAttribute(25, "href", _translation.AttributionUrl);
