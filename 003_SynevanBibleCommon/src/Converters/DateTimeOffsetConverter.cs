@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.Json.Serialization;
 using System.Text.Json;
 
@@ -11,15 +12,15 @@ namespace Synevan.Bible.Common.Converters
             var text = reader.GetString();
             // A JSON null gives default(DateTimeOffset); text that will not parse throws
             // FormatException instead of returning default.
-            return text != null ? DateTimeOffset.Parse(text) : default;
+            return text != null ? DateTimeOffset.Parse(text, CultureInfo.InvariantCulture) : default;
         }
 
         public override void Write(Utf8JsonWriter writer, DateTimeOffset value, JsonSerializerOptions options)
         {
             ArgumentNullException.ThrowIfNull(writer);
-            // Uses the current culture's format, so Read on a machine with another culture may
-            // fail to parse it.
-            writer.WriteStringValue(value.ToString());
+            // The round-trip format keeps fractional seconds and the offset, and reads back on any
+            // culture.
+            writer.WriteStringValue(value.ToString("O", CultureInfo.InvariantCulture));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -23,9 +24,9 @@ public class NullableDoubleConverter : JsonConverter<double?>
         {
             string stringValue = reader.GetString();
 
-            // Empty strings and unparseable text become null; parsing uses the current culture, so
-            // "3,5" may read as 3.5 or fail depending on the culture.
-            if (!string.IsNullOrEmpty(stringValue) && double.TryParse(stringValue, out double result))
+            // Empty strings and unparseable text become null; parsing uses the invariant culture, so
+            // "3.5" reads as 3.5 on every machine and "3,5" reads as null.
+            if (!string.IsNullOrEmpty(stringValue) && double.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out double result))
             {
                 return result;
             }

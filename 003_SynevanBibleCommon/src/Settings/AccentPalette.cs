@@ -344,9 +344,9 @@ public sealed class AccentPalette
 
         var (hue, saturation, lightness) = ToHsl(colour);
         var result = colour;
-        // Capped at 40 steps of 0.02, which covers the whole 0–1 lightness range, so the loop
+        // Capped at 50 steps of 0.02, which covers the whole 0–1 lightness range, so the loop
         // always stops; a colour that cannot reach the minimum is returned at the clamped extreme.
-        for (var i = 0; i < 40 && Contrast(result, background) < minimum; i++)
+        for (var i = 0; i < 50 && Contrast(result, background) < minimum; i++)
         {
             lightness = Math.Clamp(lightness + (lighten ? 0.02 : -0.02), 0, 1);
             result = FromHsl(hue, saturation, lightness);
