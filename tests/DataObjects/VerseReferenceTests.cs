@@ -14,6 +14,8 @@ public class VerseReferenceTests
         // ':' stands for '.', and no verse part means the whole chapter.
         Assert.Equal([5], VerseReference.Parse("RUB.46:5")!.Verses);
         Assert.Empty(VerseReference.Parse("1CO.13")!.Verses);
+        // A range that ends at the largest verse number ends there.
+        Assert.Equal([int.MaxValue - 1, int.MaxValue], VerseReference.Parse("JHN.3.2147483646-2147483647")!.Verses);
 
         // What ToLinkCode writes, Parse reads back.
         var link = VerseReference.ToLinkCode("rom", 8, [28, 1, 2, 3]);

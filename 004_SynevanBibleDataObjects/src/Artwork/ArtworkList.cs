@@ -85,10 +85,9 @@ public static partial class ArtworkList
             || entry.Verse is <= 0
             || (entry.Verse is { } start && entry.VerseEnd is { } end && end < start)
             || Address(entry.Src, fileUrl) is not { } src
-            || !ids.Add(entry.Id))
+            || !ids.Add(entry.Id.Trim()))
         {
-            // Entries with whitespace around their id are checked as given but stored trimmed, so
-            // " a" and "a" both pass the duplicate check.
+            // Ids are checked trimmed, as they are stored, so " a" after "a" is a duplicate.
             return null;
         }
 

@@ -16,8 +16,8 @@ namespace Synevan.Bible.DataObjects.Menus
         private bool _scrollToTop;
 
         /// <summary>
-        /// The constructor adds the AppBar item before any handler is assigned, so that item's
-        /// OnStateHasChanged is null until Update replaces it or a caller sets it.
+        /// The constructor adds the AppBar item before any handler is assigned, so that item
+        /// forwards to whichever OnStateHasChanged the menu holds when it changes.
         /// </summary>
         public MenuState()
         {
@@ -27,7 +27,7 @@ namespace Synevan.Bible.DataObjects.Menus
                 Title = "AppBar",
                 CanCollapse = false,
                 Visible = true,
-                OnStateHasChanged = OnStateHasChanged
+                OnStateHasChanged = name => OnStateHasChanged?.Invoke(name)
             });
         }
 

@@ -62,9 +62,10 @@ public static class VerseReference
                 if (ends.Length > 2 || !TryNumber(ends[0], out int from)) return null;
                 int to = from;
                 // A range may span at most MaxVerses verses (e.g. 1-200 is allowed, 1-201 is not),
-                // so a huge range is refused before the loop below adds every verse.
+                // so a huge range is refused before the loop below adds every verse. The counter is a
+                // long so that a range ending at int.MaxValue still ends.
                 if (ends.Length == 2 && (!TryNumber(ends[1], out to) || to < from || to - from >= MaxVerses)) return null;
-                for (int verse = from; verse <= to; verse++) verses.Add(verse);
+                for (long verse = from; verse <= to; verse++) verses.Add((int)verse);
                 // Checked after each piece because overlapping pieces are merged by the set, so
                 // only the running count shows the real total.
                 if (verses.Count > MaxVerses) return null;
