@@ -1,8 +1,11 @@
 using System.Text.Json.Nodes;
+using IndexedDB.Blazor;
+using Microsoft.Extensions.Logging.Abstractions;
 using Synevan.Bible.DataObjects.Catalogue;
 using Synevan.Bible.DataObjects.Enums;
 using Synevan.Bible.DataObjects.Packs;
 using Synevan.Bible.Interfaces.Services;
+using Synevan.Bible.Services.Providers;
 using Synevan.Bible.Tests.Support;
 
 namespace Synevan.Bible.Tests.Services;
@@ -53,6 +56,19 @@ public class CatalogueServiceTests
         await packs.DeleteAsync(bsb);
         Assert.Empty(await packs.ListInstalledAsync(catalogue));
         Assert.Null(await packs.GetBookAsync(bsb, "jon"));
+    }
+
+    [Fact]
+    public async Task ClearingAGroupInTheBrowserStoreKeepsAGroupWhoseNameStartsWithIt()
+    {
+        var store = new BibleIndexedDbProvider(NullLogger<BibleIndexedDbProvider>.Instance, new IndexedDbFactory(new TestJSRuntime()));
+        await store.Save("bible-official_bsb", "book-gen", "Genesis");
+        await store.SaveAll("bible-official_bsb-2016", new Dictionary<string, string> { ["book-gen"] = "Genesis (2016)" });
+
+        await store.DeleteAll("bible-official_bsb");
+
+        Assert.Null(await store.Get("bible-official_bsb", "book-gen"));
+        Assert.Equal("Genesis (2016)", await store.Get("bible-official_bsb-2016", "book-gen"));
     }
 
     [Fact]

@@ -44,11 +44,14 @@ public class ReadingServiceTests
 
         var cached = await reader.LoadBookAsync(bsb, "gen");
         var missing = await reader.LoadBookAsync(bsb, "rev");
+        app.TimesOut.Add("bibles/eng_bsb/html/rev.json");
+        var timedOut = await reader.LoadBookAsync(bsb, "rev");
 
         Assert.True(cached.Cached);
-        Assert.Equal(requests + 1, app.Requests.Count);
+        Assert.Equal(requests + 2, app.Requests.Count);
         Assert.Null(missing.Book);
         Assert.NotNull(missing.Message);
+        Assert.Equal(missing.Message, timedOut.Message);
     }
 
     [Fact]

@@ -54,6 +54,9 @@ public sealed class ServiceFixture : IAsyncDisposable
     /// <summary>Swapped served files, by path below the base URL; a null content serves 404.</summary>
     public ConcurrentDictionary<string, string?> Swapped { get; } = new();
 
+    /// <summary>Paths whose requests time out, failing as HttpClient's own timeout does.</summary>
+    public ConcurrentBag<string> TimesOut { get; } = [];
+
     /// <summary>Every request served, as "METHOD path".</summary>
     public ConcurrentQueue<string> Requests { get; } = new();
 
@@ -150,6 +153,11 @@ public sealed class ServiceFixture : IAsyncDisposable
 
             var path = Uri.UnescapeDataString(uri.AbsolutePath.TrimStart('/'));
             fixture.Requests.Enqueue($"{request.Method} {path}");
+            if (fixture.TimesOut.Contains(path))
+            {
+                throw new TaskCanceledException("The request timed out.", new TimeoutException());
+            }
+
             var file = Path.Combine(DataFolder, path);
             var text = fixture.Swapped.TryGetValue(path, out var swapped) ? swapped
                 : File.Exists(file) ? File.ReadAllText(file) : null;

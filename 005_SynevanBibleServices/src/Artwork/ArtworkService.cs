@@ -56,7 +56,8 @@ public sealed class ArtworkService(
                     if (_held is not null)
                         return _held;
                 }
-                catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+                catch (Exception ex) when ((ex is HttpRequestException or TaskCanceledException)
+                                           && !cancellationToken.IsCancellationRequested)
                 {
                     logger.LogInformation("Artwork: cannot refresh ({Message}) - using the stored copy", ex.Message);
                 }

@@ -13,9 +13,9 @@ public static class CatalogueBuilder
         // The input is listed once so that collections without a manifest still get a status
         // entry, while only loaded ones feed the catalogue.
         var all = collections.ToList();
-        // Ascending priority order decides which collection wins in FirstWins below, and which
-        // collection's BooksOrdered is used.
-        var loaded = all.Where(c => c.Manifest is not null).OrderBy(c => c.Descriptor.Priority).ToList();
+        // The highest priority comes first: it wins in FirstWins below, and its BooksOrdered is
+        // used, as its translation is preferred.
+        var loaded = all.Where(c => c.Manifest is not null).OrderByDescending(c => c.Descriptor.Priority).ToList();
 
         // Licences from every collection share one dictionary. Keys are prefixed with the
         // collection id, so two collections can reuse a key without clashing. Keys compare
@@ -196,8 +196,8 @@ public static class CatalogueBuilder
         // translation.
         foreach (var group in candidates.GroupBy(c => c.Id, StringComparer.OrdinalIgnoreCase))
         {
-            // The highest priority value comes first and becomes the preferred entry. This order
-            // is the opposite of the one used for Languages and the other FirstWins lookups.
+            // The highest priority value comes first and becomes the preferred entry, the same
+            // order as for Languages and the other FirstWins lookups.
             var ordered = group.OrderByDescending(c => c.Collection.Priority).ToList();
 
             for (var i = 0; i < ordered.Count; i++)

@@ -399,11 +399,11 @@ public sealed class PackService : IPackService
         {
             using var document = System.Text.Json.JsonDocument.Parse(json);
 
-            // The root must be an object whose "book" matches the requested code ignoring case and
-            // which has a "contents" property; a non-string "book" throws
-            // InvalidOperationException, which is not caught here.
+            // The root must be an object whose string "book" matches the requested code ignoring
+            // case and which has a "contents" property.
             return document.RootElement.ValueKind == System.Text.Json.JsonValueKind.Object
                 && document.RootElement.TryGetProperty("book", out var found)
+                && found.ValueKind == System.Text.Json.JsonValueKind.String
                 && string.Equals(found.GetString(), code, StringComparison.OrdinalIgnoreCase)
                 && document.RootElement.TryGetProperty("contents", out _);
         }

@@ -26,6 +26,9 @@ public sealed class TranslationStore(IBibleStorageProvider storage)
     /// <summary>The key the index is saved under.</summary>
     private const string IndexKey = "index";
 
+    /// <summary>One change of the index at a time, so no update is lost.</summary>
+    private readonly SemaphoreSlim _indexGate = new(1, 1);
+
     /// <summary>
     /// Whether <paramref name="translation"/> is the kind a device may keep offline at all.
     /// Only a host package is.
@@ -142,25 +145,33 @@ public sealed class TranslationStore(IBibleStorageProvider storage)
     {
         ArgumentNullException.ThrowIfNull(translation);
 
-        // Read, change and write back without a lock: two calls interleaving can lose one update.
-        var keys = (await InstalledKeys()).ToList();
-
-        // Adding skips a key already present and removing clears every copy, so repeated calls
-        // change nothing and the index holds no duplicates.
-        var changed = installed
-            ? !keys.Contains(translation.Key, StringComparer.Ordinal)
-            : keys.RemoveAll(k => k == translation.Key) > 0;
-
-        if (installed && changed)
+        // Read, change and write back under the gate: two calls interleaving would lose one update.
+        await _indexGate.WaitAsync();
+        try
         {
-            keys.Add(translation.Key);
+            var keys = (await InstalledKeys()).ToList();
+
+            // Adding skips a key already present and removing clears every copy, so repeated calls
+            // change nothing and the index holds no duplicates.
+            var changed = installed
+                ? !keys.Contains(translation.Key, StringComparer.Ordinal)
+                : keys.RemoveAll(k => k == translation.Key) > 0;
+
+            if (installed && changed)
+            {
+                keys.Add(translation.Key);
+            }
+
+            // Writes only when the list really changed, keeping repeated reads from rewriting the
+            // index.
+            if (changed)
+            {
+                await storage.Save(IndexGroup, IndexKey, System.Text.Json.JsonSerializer.Serialize(keys));
+            }
         }
-
-        // Writes only when the list really changed, keeping repeated reads from rewriting the
-        // index.
-        if (changed)
+        finally
         {
-            await storage.Save(IndexGroup, IndexKey, System.Text.Json.JsonSerializer.Serialize(keys));
+            _indexGate.Release();
         }
     }
 

@@ -70,6 +70,7 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 					_dbService.Bible.Add(new IndexedBibleItem
 					{
 						Id = storeKey,
+						Group = groupKey,
 						Value = value
 					});
 				}
@@ -114,6 +115,7 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 					_dbService.Bible.Add(new IndexedBibleItem
 					{
 						Id = storeKey,
+						Group = groupKey,
 						Value = item.Value
 					});
 				}
@@ -163,11 +165,11 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 		{
 			base.Logger.LogDebug("DeleteAll :: Start");
 			await CreateDb();
-			// An empty key makes this "groupKey-", so the prefix match removes every entry in the
-			// group; it also removes entries of any group whose name starts with this group's name
-			// followed by a hyphen, such as "a-b" when clearing "a".
+			// An empty key makes this "groupKey-", so the prefix match finds every entry in the
+			// group; an entry that records its group must name this one, so clearing "a" keeps the
+			// entries of a group "a-b".
 			string prefix = GetKey(groupKey, string.Empty);
-			List<IndexedBibleItem> list = _dbService.Bible.Where((IndexedBibleItem c) => c.Id.StartsWith(prefix, StringComparison.Ordinal)).ToList();
+			List<IndexedBibleItem> list = _dbService.Bible.Where((IndexedBibleItem c) => c.Id.StartsWith(prefix, StringComparison.Ordinal) && (c.Group ?? groupKey) == groupKey).ToList();
 			foreach (IndexedBibleItem item in list)
 			{
 				_dbService.Bible.Remove(item);

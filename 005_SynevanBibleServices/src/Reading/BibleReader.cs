@@ -169,7 +169,9 @@ public sealed class BibleReader : IBibleReader
                 : new(parsed, false, null);
         }
         catch (Exception exception) when (exception is HttpRequestException
-            or JsonException or InvalidOperationException)
+            or JsonException or InvalidOperationException
+            // A timeout the caller did not ask for, such as HttpClient's own.
+            || exception is TaskCanceledException && !cancellationToken.IsCancellationRequested)
         {
             _logger.LogWarning(exception, "{Translation}/{Book}: could not be loaded", translation.Key, code);
             return new(null, false, "This book is not on your device and could not be loaded. "

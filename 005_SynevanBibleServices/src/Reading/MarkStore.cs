@@ -127,6 +127,7 @@ public sealed class MarkStore : IMarkStore
             var root = document.RootElement;
             if (root.ValueKind != JsonValueKind.Object
                 || !root.TryGetProperty("format", out var format)
+                || format.ValueKind != JsonValueKind.String
                 || format.GetString() != BackupFormat
                 || !root.TryGetProperty("marks", out var list)
                 || list.ValueKind != JsonValueKind.Array)

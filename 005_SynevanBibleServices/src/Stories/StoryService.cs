@@ -66,10 +66,11 @@ public sealed class StoryService(
                     return _held;
                 }
                 catch (Exception ex)
-                    when (ex is HttpRequestException or JsonException or TaskCanceledException)
+                    when ((ex is HttpRequestException or JsonException or TaskCanceledException)
+                          && !cancellationToken.IsCancellationRequested)
                 {
                     // Only network, parse and timeout failures fall back to the stored copy; any
-                    // other exception escapes to the caller.
+                    // other exception, and a cancellation the caller asked for, escapes to the caller.
                     logger.LogInformation("Stories: cannot refresh ({Message}) - using the stored copy", ex.Message);
                 }
             }

@@ -9,5 +9,8 @@ public class IndexedBibleItem
     [Key]
     public string Id { get; set; } = string.Empty;
 
+    /// <summary>The group the value was saved under, as its Id alone cannot tell.</summary>
+    public string? Group { get; set; }
+
     public string? Value { get; set; }
 }
