@@ -49,7 +49,14 @@ public partial class BottomSheet : ComponentBase, IAsyncDisposable
         await DetachAsync();
         if (_module != null)
         {
-            await _module.DisposeAsync();
+            try
+            {
+                await _module.DisposeAsync();
+            }
+            catch (JSDisconnectedException)
+            {
+                // Circuit went away — the module went with it.
+            }
         }
         _self?.Dispose();
         GC.SuppressFinalize(this);
