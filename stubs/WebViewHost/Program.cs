@@ -1,4 +1,4 @@
-// Stand-in for the BlazorWebView of 001's MainPage: an ASP.NET Core app on 127.0.0.1 that sets up
+// Stand-in for the BlazorWebView of MainPage: an ASP.NET Core app on 127.0.0.1 that sets up
 // the same services as MauiProgram (over a local data folder instead of the device's) and renders
 // Synevan.Bible.App.UI.Main at <app> with interactive server rendering, in HostPage.razor.
 // Start: dotnet run --project stubs/WebViewHost [--urls http://127.0.0.1:PORT] [--DataFolder DIR]
