@@ -43,7 +43,7 @@ public static class HttpClientExtensions
             // Argument errors, transport errors, cancellation and ApiException from a failed
             // status all land here, so callers cannot tell a failed call from an empty result when
             // throwError is false.
-            logger?.LogError(ex, $"{{Method}} : Error", nameof(PostJsonData));
+            logger?.LogError(ex, "{Method} : Error", nameof(PostJsonData));
 
             if (throwError) throw;
         }
@@ -87,7 +87,7 @@ public static class HttpClientExtensions
         }
         catch (Exception ex)
         {
-            logger?.LogError(ex, $"{{Method}} : Error", nameof(PutJsonData));
+            logger?.LogError(ex, "{Method} : Error", nameof(PutJsonData));
 
             if (throwError) throw;
         }
@@ -127,7 +127,7 @@ public static class HttpClientExtensions
         }
         catch (Exception ex)
         {
-            logger?.LogError(ex, $"{{Method}} : Error", nameof(GetStringData));
+            logger?.LogError(ex, "{Method} : Error", nameof(GetStringData));
 
             if (throwError) throw;
         }
@@ -165,7 +165,7 @@ public static class HttpClientExtensions
         }
         catch (Exception ex)
         {
-            logger?.LogError(ex, $"{{Method}} : Error", nameof(GetJsonData));
+            logger?.LogError(ex, "{Method} : Error", nameof(GetJsonData));
 
             if (throwError) throw;
         }
@@ -213,7 +213,7 @@ public static class HttpClientExtensions
         }
         catch (Exception ex)
         {
-            logger?.LogError(ex, $"{{Method}} : Error", nameof(GetStreamData));
+            logger?.LogError(ex, "{Method} : Error", nameof(GetStreamData));
 
             if (throwError) throw;
         }
@@ -270,7 +270,7 @@ public static class HttpClientExtensions
                     }
                     catch (Exception ex)
                     {
-                        logger?.LogError(ex, $"{{Method}} : Json Deserialize Error", nameof(ProcessHttpResponse));
+                        logger?.LogError(ex, "{Method} : Json Deserialize Error", nameof(ProcessHttpResponse));
 
                         // The raw body is kept as the inner exception message so it can be
                         // inspected when deserialization fails.

@@ -122,7 +122,7 @@ public sealed class AccentPalette
 
         // The light primary only darkens until it reaches 3:1 against white; hue and saturation
         // carry over from the selection.
-        var accent = EnsureContrast(FromHsl(hue, saturation, lightness), LightSurface, MinLightContrast, lighten: false);
+        var primary = EnsureContrast(FromHsl(hue, saturation, lightness), LightSurface, MinLightContrast, lighten: false);
         // Secondary and tertiary sit 120° and 240° round the colour wheel from the selection, with
         // saturation clamped so greys and neon inputs still give usable colours.
         var secondary = EnsureContrast(FromHsl(hue + 120, Math.Clamp(saturation, 0.45, 0.70), 0.50), LightSurface, MinLightContrast, lighten: false);
@@ -130,12 +130,12 @@ public sealed class AccentPalette
         // keeps it dark on white.
         var tertiary = FromHsl(hue + 240, Math.Clamp(saturation * 0.6, 0.25, 0.45), 0.28);
         var darkPrimary = EnsureContrast(FromHsl(hue, saturation, lightness), DarkSurface, MinDarkPrimaryContrast, lighten: true);
-        var darkAccent = EnsureContrast(FromHsl(hue + 120, Math.Clamp(saturation, 0.50, 0.75), 0.72), DarkSurface, MinDarkAccentContrast, lighten: true);
-        var darkSecondary = EnsureContrast(FromHsl(hue + 240, Math.Clamp(saturation * 0.7, 0.35, 0.55), 0.74), DarkSurface, MinDarkAccentContrast, lighten: true);
-        var lightColours = new AccentColours(ToHex(accent), ToHex(secondary), ToHex(tertiary), ContrastTextFor(accent));
+        var darkSecondary = EnsureContrast(FromHsl(hue + 120, Math.Clamp(saturation, 0.50, 0.75), 0.72), DarkSurface, MinDarkAccentContrast, lighten: true);
+        var darkTertiary = EnsureContrast(FromHsl(hue + 240, Math.Clamp(saturation * 0.7, 0.35, 0.55), 0.74), DarkSurface, MinDarkAccentContrast, lighten: true);
+        var lightColours = new AccentColours(ToHex(primary), ToHex(secondary), ToHex(tertiary), ContrastTextFor(primary));
         // Dark mode reuses the light Deep colour, because Deep is measured against white and the
         // light page.
-        var darkColours = new AccentColours(ToHex(darkPrimary), ToHex(darkAccent), ToHex(darkSecondary), ContrastTextFor(darkPrimary)) with
+        var darkColours = new AccentColours(ToHex(darkPrimary), ToHex(darkSecondary), ToHex(darkTertiary), ContrastTextFor(darkPrimary)) with
         {
             Deep = lightColours.Deep
         };
