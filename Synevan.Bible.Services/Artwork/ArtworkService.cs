@@ -6,6 +6,7 @@ using Synevan.Bible.DataObjects.Artwork;
 using Synevan.Bible.DataObjects.Configs;
 using Synevan.Bible.Interfaces.Providers;
 using Synevan.Bible.Interfaces.Services;
+using Synevan.Bible.Services.Catalogue;
 using Synevan.Bible.Services.Stories;
 
 namespace Synevan.Bible.Services.Artwork;
@@ -92,7 +93,7 @@ public sealed class ArtworkService(
         using HttpRequestMessage request = new(HttpMethod.Get, url);
         request.SetBrowserRequestCache(BrowserRequestCache.NoCache);
 
-        using HttpClient client = httpClientFactory.CreateClient("collections");
+        using HttpClient client = httpClientFactory.CreateClient(CollectionClient.HttpClientName);
         using HttpResponseMessage response = await client.SendAsync(
             request, HttpCompletionOption.ResponseContentRead, timeout.Token);
         response.EnsureSuccessStatusCode();

@@ -26,7 +26,7 @@ public class BibleService : BaseHttpService<BibleService>, IBibleService
     {
         try
         {
-            var response = await GetStringData(Config.BaseRoute+"/manifest.json");
+            await GetStringData(Config.BaseRoute+"/manifest.json");
         }
         catch (Exception e)
         {

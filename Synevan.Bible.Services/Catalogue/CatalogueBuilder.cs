@@ -33,9 +33,8 @@ public static class CatalogueBuilder
             foreach (var (key, license) in manifest.Licenses ?? new Dictionary<string, LicenseDefinition>())
                 licences[Namespaced(collection.Descriptor.Id, key)] = license;
 
-            foreach (var (rawId, bible) in manifest.AllBibles)
+            foreach (var (id, bible) in manifest.AllBibles)
             {
-                var id = rawId;
                 var prefixed = Namespaced(collection.Descriptor.Id, id);
 
                 if (!TryResolveLicences(collection, id, bible, licences, out var licenceKeys,
@@ -68,7 +67,7 @@ public static class CatalogueBuilder
             }
         }
 
-        var result = new BibleCatalogue
+        return new BibleCatalogue
         {
             Translations = Materialise(candidates),
             Languages = FirstWins(loaded.Select(c => c.Manifest!.Languages)),
@@ -81,8 +80,6 @@ public static class CatalogueBuilder
             Skipped = skipped,
             Host = options.Host
         };
-
-        return result;
     }
 
     public static DeliveryPolicy DefaultDelivery(CollectionAccess access, HostKind host) =>

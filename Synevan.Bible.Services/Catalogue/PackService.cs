@@ -9,7 +9,7 @@ using Synevan.Bible.Services.Search;
 namespace Synevan.Bible.Services.Catalogue;
 
 /// <summary>
-/// Downloads, keeps and deletes a translation's whole-volume offline pack (issue #120).
+/// Downloads, keeps and deletes a translation's whole-volume offline pack.
 /// </summary>
 /// <remarks>
 /// <para>
@@ -181,7 +181,7 @@ public sealed class PackService : IPackService
         {
             // The client is created per download and disposed when it ends; the parallel lambdas
             // share it.
-            using var client = httpClientFactory.CreateClient("collections");
+            using var client = httpClientFactory.CreateClient(CollectionClient.HttpClientName);
 
             // Each worker writes only its own slot, so the arrays need no lock and keep book order
             // whatever order the downloads finish in.
@@ -221,7 +221,7 @@ public sealed class PackService : IPackService
 
             // The index is built only after every book arrived and is stored in the same write as
             // the books.
-            items["search"] = await SearchIndex.BuildAsync(
+            items[SearchIndex.StorageKey] = await SearchIndex.BuildAsync(
                 books.Select((code, i) => (code, texts[i])),
                 cancellationToken);
 
@@ -318,7 +318,7 @@ public sealed class PackService : IPackService
         // stronger one to act on.
         try
         {
-            using var client = httpClientFactory.CreateClient("collections");
+            using var client = httpClientFactory.CreateClient(CollectionClient.HttpClientName);
 
             // Asks only about books the pack recorded, with HEAD requests so no book body is
             // downloaded.

@@ -22,7 +22,7 @@ namespace Synevan.Bible.Services.Extensions
 
             services.AddMsalAuthentication(options =>
             {
-                ConfigurationBinder.Bind(SettingProvider.Configuration, "Api:AzureAdB2C", options.ProviderOptions.Authentication);
+                SettingProvider.Configuration.Bind("Api:AzureAdB2C", options.ProviderOptions.Authentication);
 
                 var scope = SettingProvider.Configuration.GetSection("Api")["DefaultScope"];
                 // An empty or missing scope is skipped so no blank scope is requested.

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Synevan.Bible.Common.AuthHandlers;
 using Synevan.Bible.Common.Settings;
+using Synevan.Bible.Services.Catalogue;
 using System;
 using System.Net.Http;
 
@@ -32,7 +33,7 @@ namespace Synevan.Bible.Services.Extensions
             services.AddHttpClient("rbaApi", configureClient);
 
 			// The named client for the curated collections, with no base address or headers of its own
-			services.AddHttpClient("collections");
+			services.AddHttpClient(CollectionClient.HttpClientName);
 
             // Transient, so each client pipeline that uses the handler gets its own instance.
             services.AddTransient<FcbhApiAuthorizationMessageHandler>();

@@ -226,7 +226,7 @@ namespace Synevan.Bible.Services.Platform
             var font = AppFonts.FindUi(key);
             _layoutSetting.UiFont = font.Key;
             // The built-in Montserrat needs no font stack of its own; every other face stores its stack.
-            _layoutSetting.UiFontStack = font.Key == "montserrat" ? null : font.Stack;
+            _layoutSetting.UiFontStack = font.Key == AppFonts.DefaultUiKey ? null : font.Stack;
             RebuildTheme(notify: true);
         }
 
@@ -250,8 +250,7 @@ namespace Synevan.Bible.Services.Platform
 		{
             // Sizes outside 14 to 32 pixels are pulled to the nearest end, so 10 becomes 14 and 40
             // becomes 32.
-            _layoutSetting.ReaderFontSize = Math.Clamp(pixels, 14,
-                32);
+            _layoutSetting.ReaderFontSize = Math.Clamp(pixels, AppFonts.MinReaderSize, AppFonts.MaxReaderSize);
 			OnMajorUpdateOccured(nameof(LayoutSetting.Appearance));
 		}
 
@@ -326,13 +325,13 @@ namespace Synevan.Bible.Services.Platform
             ClearColours(ColourMode.Dark);
             StoreAccent();
 
-            _layoutSetting.UiFont = "montserrat";
+            _layoutSetting.UiFont = AppFonts.DefaultUiKey;
             _layoutSetting.UiFontStack = null;
-            _layoutSetting.ReaderFont = "serif";
+            _layoutSetting.ReaderFont = AppFonts.DefaultReaderKey;
             // The reader font stack is looked up rather than cleared, unlike the UI font stack,
             // because every reader face stores its stack.
-            _layoutSetting.ReaderFontStack = AppFonts.FindReader("serif").Stack;
-            _layoutSetting.ReaderFontSize = 18;
+            _layoutSetting.ReaderFontStack = AppFonts.FindReader(AppFonts.DefaultReaderKey).Stack;
+            _layoutSetting.ReaderFontSize = AppFonts.DefaultReaderSize;
             _layoutSetting.RedLetter = true;
             _layoutSetting.ShowImages = true;
             _layoutSetting.ReaderStyle = "lines";

@@ -68,7 +68,7 @@ public class BibleFileProvider : BaseService, IBibleStorageProvider
 
             await File.WriteAllTextAsync(filePath, value);
 
-            return ParseResult(StorageResultStatus.Success, filePath);
+            return CreateResult(StorageResultStatus.Success, filePath);
         }
         catch (Exception e)
         {
@@ -97,7 +97,7 @@ public class BibleFileProvider : BaseService, IBibleStorageProvider
         }
 
         // The success message counts all items, e.g. "3 items saved to kjv".
-        return ParseResult(
+        return CreateResult(
             StorageResultStatus.Success,
             $"{items.Count} items saved to {groupKey}");
     }
@@ -117,11 +117,11 @@ public class BibleFileProvider : BaseService, IBibleStorageProvider
                 if (File.Exists(path))
                 {
                     File.Delete(path);
-                    return ParseResult(StorageResultStatus.Success, $"{key} deleted");
+                    return CreateResult(StorageResultStatus.Success, $"{key} deleted");
                 }
 
                 // A missing file is reported as NotExist rather than as an error.
-                return ParseResult(StorageResultStatus.NotExist, $"{key} File does not exist");
+                return CreateResult(StorageResultStatus.NotExist, $"{key} File does not exist");
             }
             catch (Exception e)
             {
@@ -149,10 +149,10 @@ public class BibleFileProvider : BaseService, IBibleStorageProvider
                 {
                     // Recursive delete removes every file in the group at once.
                     Directory.Delete(folderPath, recursive: true);
-                    return ParseResult(StorageResultStatus.Success, $"{groupKey} folder deleted");
+                    return CreateResult(StorageResultStatus.Success, $"{groupKey} folder deleted");
                 }
 
-                return ParseResult(StorageResultStatus.NotExist, $"{groupKey} folder does not exist");
+                return CreateResult(StorageResultStatus.NotExist, $"{groupKey} folder does not exist");
             }
             catch (Exception e)
             {
@@ -179,7 +179,7 @@ public class BibleFileProvider : BaseService, IBibleStorageProvider
             Status = StorageResultStatus.Failed
         };
 
-    private static StorageResultEvent ParseResult(
+    private static StorageResultEvent CreateResult(
         StorageResultStatus status,
         string? message = null) =>
         new()

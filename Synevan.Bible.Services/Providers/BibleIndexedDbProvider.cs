@@ -32,22 +32,22 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 	{
 		try
 		{
-			base.Logger.LogDebug("Get :: Start");
+			Logger.LogDebug("Get :: Start");
 			await CreateDb();
 			string storeKey = GetKey(groupKey, key);
 			// Returns null both for a missing key and after any failure, so callers cannot tell
 			// the two apart.
-			return _dbService?.Bible.FirstOrDefault((IndexedBibleItem c) => c.Id == storeKey)?.Value;
+			return _dbService?.Bible.FirstOrDefault(c => c.Id == storeKey)?.Value;
 		}
 		catch (Exception e)
 		{
-			base.Logger.LogError(e, "Get :: Error");
-			base.Logger.LogError(e.ToString());
+			Logger.LogError(e, "Get :: Error");
+			Logger.LogError(e.ToString());
 			return null;
 		}
 		finally
 		{
-			base.Logger.LogDebug("Get  :: End");
+			Logger.LogDebug("Get  :: End");
 		}
 	}
 
@@ -57,10 +57,10 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 		{
 			try
 			{
-				base.Logger.LogDebug("Save :: Start");
+				Logger.LogDebug("Save :: Start");
 				await CreateDb();
 				string storeKey = GetKey(groupKey, key);
-				IndexedBibleItem indexedBibleItem = _dbService.Bible.FirstOrDefault((IndexedBibleItem c) => c.Id == storeKey);
+				IndexedBibleItem indexedBibleItem = _dbService.Bible.FirstOrDefault(c => c.Id == storeKey);
 				if (indexedBibleItem != null)
 				{
 					indexedBibleItem.Value = value;
@@ -81,14 +81,14 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 			}
 			catch (Exception e)
 			{
-				base.Logger.LogError(e, "Save :: Error");
-				base.Logger.LogError(e.ToString());
+				Logger.LogError(e, "Save :: Error");
+				Logger.LogError(e.ToString());
 				return CreateErrorResult(e);
 			}
 		}
 		finally
 		{
-			base.Logger.LogDebug("Save :: End");
+			Logger.LogDebug("Save :: End");
 		}
 	}
 
@@ -96,19 +96,19 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 	{
 		// Throws before the try block, so a null dictionary surfaces as an exception rather than
 		// an error result.
-		ArgumentNullException.ThrowIfNull(items, "items");
+		ArgumentNullException.ThrowIfNull(items);
 		try
 		{
 			await CreateDb();
 			// Builds a lookup of every stored item once, so each incoming entry is matched without
 			// scanning the store again; ToDictionary throws if two stored items share an Id.
-			Dictionary<string, IndexedBibleItem> dictionary = _dbService.Bible.ToDictionary((IndexedBibleItem c) => c.Id, (IndexedBibleItem c) => c);
+			Dictionary<string, IndexedBibleItem> stored = _dbService.Bible.ToDictionary(c => c.Id, c => c);
 			foreach (KeyValuePair<string, string> item in items)
 			{
 				string storeKey = GetKey(groupKey, item.Key);
-				if (dictionary.TryGetValue(storeKey, out var value))
+				if (stored.TryGetValue(storeKey, out var existing))
 				{
-					value.Value = item.Value;
+					existing.Value = item.Value;
 				}
 				else
 				{
@@ -125,7 +125,7 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 		}
 		catch (Exception e)
 		{
-			base.Logger.LogError(e, "SaveAll :: Error");
+			Logger.LogError(e, "SaveAll :: Error");
 			return CreateErrorResult(e);
 		}
 	}
@@ -134,10 +134,10 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 	{
 		try
 		{
-			base.Logger.LogDebug("Delete :: Start");
+			Logger.LogDebug("Delete :: Start");
 			await CreateDb();
 			string storeKey = GetKey(groupKey, key);
-			IndexedBibleItem indexedBibleItem = _dbService?.Bible.FirstOrDefault((IndexedBibleItem c) => c.Id == storeKey);
+			IndexedBibleItem indexedBibleItem = _dbService?.Bible.FirstOrDefault(c => c.Id == storeKey);
 			if (indexedBibleItem != null)
 			{
 				_dbService.Bible.Remove(indexedBibleItem);
@@ -149,13 +149,13 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 		}
 		catch (Exception e)
 		{
-			base.Logger.LogError(e, "Delete :: Error");
-			base.Logger.LogError(e.ToString());
+			Logger.LogError(e, "Delete :: Error");
+			Logger.LogError(e.ToString());
 			return CreateErrorResult(e);
 		}
 		finally
 		{
-			base.Logger.LogDebug("Delete :: End");
+			Logger.LogDebug("Delete :: End");
 		}
 	}
 
@@ -163,13 +163,13 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 	{
 		try
 		{
-			base.Logger.LogDebug("DeleteAll :: Start");
+			Logger.LogDebug("DeleteAll :: Start");
 			await CreateDb();
 			// An empty key makes this "groupKey-", so the prefix match finds every entry in the
 			// group; an entry that records its group must name this one, so clearing "a" keeps the
 			// entries of a group "a-b".
 			string prefix = GetKey(groupKey, string.Empty);
-			List<IndexedBibleItem> list = _dbService.Bible.Where((IndexedBibleItem c) => c.Id.StartsWith(prefix, StringComparison.Ordinal) && (c.Group ?? groupKey) == groupKey).ToList();
+			List<IndexedBibleItem> list = _dbService.Bible.Where(c => c.Id.StartsWith(prefix, StringComparison.Ordinal) && (c.Group ?? groupKey) == groupKey).ToList();
 			foreach (IndexedBibleItem item in list)
 			{
 				_dbService.Bible.Remove(item);
@@ -179,13 +179,13 @@ public class BibleIndexedDbProvider : BaseService<BibleIndexedDbProvider>, IBibl
 		}
 		catch (Exception e)
 		{
-			base.Logger.LogError(e, "DeleteAll :: Error");
-			base.Logger.LogError(e.ToString());
+			Logger.LogError(e, "DeleteAll :: Error");
+			Logger.LogError(e.ToString());
 			return CreateErrorResult(e);
 		}
 		finally
 		{
-			base.Logger.LogDebug("DeleteAll  :: End");
+			Logger.LogDebug("DeleteAll  :: End");
 		}
 	}
 

@@ -6,6 +6,7 @@ using Microsoft.Extensions.Logging;
 using Synevan.Bible.DataObjects.Catalogue;
 using Synevan.Bible.DataObjects.Reading;
 using Synevan.Bible.Interfaces.Services;
+using Synevan.Bible.Services.Catalogue;
 
 namespace Synevan.Bible.Services.Reading;
 
@@ -69,12 +70,12 @@ public sealed class BibleReader : IBibleReader
         foreach (var entry in contents.EnumerateArray())
         {
             var text = new StringBuilder();
-            var opens = 0;
+            var itemCount = 0;
             if (entry.ValueKind == JsonValueKind.Array)
             {
                 foreach (var item in entry.EnumerateArray())
                 {
-                    opens++;
+                    itemCount++;
                     if (item.ValueKind == JsonValueKind.Array)
                     {
                         foreach (var fragment in item.EnumerateArray())
@@ -96,7 +97,7 @@ public sealed class BibleReader : IBibleReader
                 : PassageHtml.WithChapterHeading(passage, name, passages.Count));
             // A passage with no item is chapter start 0, not -1; otherwise the start is one less
             // than the number of items in the entry.
-            starts.Add(Math.Max(0, opens - 1));
+            starts.Add(Math.Max(0, itemCount - 1));
         }
 
         return new BibleBook(code, name, passages, starts);
@@ -161,7 +162,7 @@ public sealed class BibleReader : IBibleReader
                     + " is not available on this device.");
             }
 
-            using var client = _httpClientFactory.CreateClient("collections");
+            using var client = _httpClientFactory.CreateClient(CollectionClient.HttpClientName);
             var body = await client.GetStringAsync(translation.BookUrl(code), cancellationToken);
             var parsed = Parse(body, code);
             return parsed is null

@@ -5,6 +5,7 @@ using Synevan.Bible.DataObjects;
 using Synevan.Bible.DataObjects.Catalogue;
 using Synevan.Bible.DataObjects.Reading;
 using Synevan.Bible.Interfaces.Services;
+using Synevan.Bible.Services.Catalogue;
 using Synevan.Bible.Services.Study;
 
 namespace Synevan.Bible.Services.Reading;
@@ -115,7 +116,7 @@ public sealed class DailyVerseService : IDailyVerseService
             {
                 // A translation not on the device is read from its
                 // catalogue URL rather than not having a passage.
-                using var client = _httpClientFactory.CreateClient("collections");
+                using var client = _httpClientFactory.CreateClient(CollectionClient.HttpClientName);
                 text = await client.GetStringAsync(translation.BookUrl(passage.Book), cancellationToken);
             }
             return text is null ? null : TextOf(text, passage);

@@ -197,7 +197,7 @@ public sealed class SearchService(
         SearchIndex index;
         try
         {
-            using HttpClient client = httpClientFactory.CreateClient("collections");
+            using HttpClient client = httpClientFactory.CreateClient(CollectionClient.HttpClientName);
             string json = await client.GetStringAsync(translation.BookUrl(code), cancellationToken);
             index = SearchIndex.OfBook(code, json);
         }

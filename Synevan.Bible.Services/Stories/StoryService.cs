@@ -8,6 +8,7 @@ using Synevan.Bible.DataObjects.Configs;
 using Synevan.Bible.DataObjects.Stories;
 using Synevan.Bible.Interfaces.Providers;
 using Synevan.Bible.Interfaces.Services;
+using Synevan.Bible.Services.Catalogue;
 
 namespace Synevan.Bible.Services.Stories;
 
@@ -80,9 +81,8 @@ public sealed class StoryService(
             Uri.TryCreate(options.Value.StoriesUrl, UriKind.Absolute, out Uri? fileUrl);
             // With no stored copy either, this throws, so a first visit with no connection fails
             // rather than showing an empty list.
-            IReadOnlyList<Story> stories = StoryList.Read(stored, fileUrl)
+            _held = StoryList.Read(stored, fileUrl)
                 ?? throw new JsonException("The stories file could not be read.");
-            _held = stories;
             return _held;
         }
         finally
@@ -135,7 +135,7 @@ public sealed class StoryService(
         using HttpRequestMessage request = new(HttpMethod.Get, url);
         request.SetBrowserRequestCache(BrowserRequestCache.NoCache);
 
-        using HttpClient client = httpClientFactory.CreateClient("collections");
+        using HttpClient client = httpClientFactory.CreateClient(CollectionClient.HttpClientName);
         using HttpResponseMessage response = await client.SendAsync(
             request, HttpCompletionOption.ResponseContentRead, timeout.Token);
         // A non-success status throws HttpRequestException, which the caller treats as a reason to

@@ -134,15 +134,15 @@ public static partial class StudyParser
         }
 
         int chapter = 0;
-        foreach (JsonElement headings in contents.EnumerateArray())
+        foreach (JsonElement chapterBlocks in contents.EnumerateArray())
         {
             // The verse counter rises for every block, including skipped or malformed ones, so
             // keys stay tied to position. For example, contents[2][3] becomes (2, 3). Block 0 of
             // each chapter is never stored.
             int verse = 0;
-            if (headings.ValueKind == JsonValueKind.Array)
+            if (chapterBlocks.ValueKind == JsonValueKind.Array)
             {
-                foreach (JsonElement block in headings.EnumerateArray())
+                foreach (JsonElement block in chapterBlocks.EnumerateArray())
                 {
                     if (verse > 0 && block.ValueKind == JsonValueKind.Array && block.GetArrayLength() > 1
                         && block[1].ValueKind == JsonValueKind.String)

@@ -14,6 +14,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Synevan.Bible.Interfaces.Providers;
 using Synevan.Bible.Interfaces.Services;
+using Synevan.Bible.Services.Catalogue;
 using Synevan.Bible.DataObjects.Configs;
 using Synevan.Bible.DataObjects.Enums;
 using Synevan.Bible.DataObjects.Packs;
@@ -84,7 +85,7 @@ public sealed class VerseStudyService(
             (await notes)?.GetValueOrDefault(key),
             (await crossReferences)?.GetValueOrDefault(key) ?? [],
             (await original)?.GetValueOrDefault(key),
-            greek ? "grc" : "hbo");
+            greek ? VerseStudyInfo.Greek : VerseStudyInfo.Hebrew);
     }
 
     /// <inheritdoc />
@@ -132,8 +133,8 @@ public sealed class VerseStudyService(
         // fetching and saving the same file.
         var codes = books.Select(b => b.ToLowerInvariant()).Distinct().ToList();
 
-        /// Each book has three deployed files. The original-language file depends on
-        /// the Testament, so it is chosen here rather than looked up per file later.
+        // Each book has three deployed files. The original-language file depends on
+        // the Testament, so it is chosen here rather than looked up per file later.
         var files = codes
             .SelectMany(code =>
             {
@@ -159,7 +160,7 @@ public sealed class VerseStudyService(
 
         try
         {
-            using var client = httpClientFactory.CreateClient("collections");
+            using var client = httpClientFactory.CreateClient(CollectionClient.HttpClientName);
             await Parallel.ForEachAsync(
                 files,
                 new ParallelOptions
@@ -183,9 +184,9 @@ public sealed class VerseStudyService(
                         {
                             response.EnsureSuccessStatusCode();
                             json = await response.Content.ReadAsStringAsync(token);
-                            /// Checked before it is stored, so a file that cannot be
-                            /// read is never mistaken for one already downloaded on a
-                            /// later run.
+                            // Checked before it is stored, so a file that cannot be
+                            // read is never mistaken for one already downloaded on a
+                            // later run.
                             file.Check(json);
                             var saved = await storage.Save(StorageGroup, key, json);
                             if (saved.Status == StorageResultStatus.Failed)
@@ -333,7 +334,7 @@ public sealed class VerseStudyService(
                 }
             }
 
-            using var client = httpClientFactory.CreateClient("collections");
+            using var client = httpClientFactory.CreateClient(CollectionClient.HttpClientName);
             // A missing file arrives as an HttpRequestException and ends in the catch below as
             // null.
             json = await client.GetStringAsync(new Uri(BaseUrl + path + book + ".json"));
