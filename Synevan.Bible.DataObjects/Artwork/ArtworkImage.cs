@@ -6,13 +6,6 @@ namespace Synevan.Bible.DataObjects.Artwork;
 public sealed record ArtworkImage(string Id, ArtworkPlace Place,
     int Width, int Height,
     string Colour, string Src, string Thumb) {
-    public string Id { get; init; } = Id;
-    public ArtworkPlace Place { get; init; } = Place;
-    public int Width { get; init; } = Width;
-    public int Height { get; init; } = Height;
-    public string Colour { get; init; } = Colour;
-    public string Src { get; init; } = Src;
-    public string Thumb { get; init; } = Thumb;
     /// <summary>
     /// Invariant formatting keeps the digits culture-neutral, e.g. 1920 by 1080 gives "1920 /
     /// 1080"; a zero Height still formats.

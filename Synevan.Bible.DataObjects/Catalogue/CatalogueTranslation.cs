@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Synevan.Bible.DataObjects.Reading;
 
 namespace Synevan.Bible.DataObjects.Catalogue
 {
@@ -113,7 +114,7 @@ namespace Synevan.Bible.DataObjects.Catalogue
             get
             {
                 // Case is ignored, so "Recommended" counts.
-                return System.Linq.Enumerable.Contains(Tags, "recommended", System.StringComparer.OrdinalIgnoreCase);
+                return Tags.Contains("recommended", StringComparer.OrdinalIgnoreCase);
             }
         }
 
@@ -207,8 +208,8 @@ namespace Synevan.Bible.DataObjects.Catalogue
 
             // The first 39 books in order are taken as the Old Testament and the rest as the New,
             // so booksInOrder must follow that canonical split.
-            include(BooksOt, booksInOrder.Take(39));
-            include(BooksNt, booksInOrder.Skip(39));
+            include(BooksOt, booksInOrder.Take(BibleCanon.OldTestamentBooks));
+            include(BooksNt, booksInOrder.Skip(BibleCanon.OldTestamentBooks));
             // Follows booksInOrder, not the selection, so codes missing from it are dropped and
             // duplicates collapse. For example, NT All with 66 books gives 27 lowercased codes.
             return booksInOrder.Where(wanted.Contains).Select(book => book.ToLowerInvariant()).ToList();

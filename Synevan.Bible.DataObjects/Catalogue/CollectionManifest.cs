@@ -106,10 +106,8 @@ namespace Synevan.Bible.DataObjects.Catalogue
             {
                 // Prefers Bibles even when it is empty, so an empty "bibles" hides a filled
                 // "translations".
-                IReadOnlyDictionary<string, ManifestBible> result = Bibles;
-                var translations = result ?? Translations;
                 // Never null; with neither key present, a new empty dictionary is returned.
-                return translations ?? new Dictionary<string, ManifestBible>();
+                return Bibles ?? Translations ?? new Dictionary<string, ManifestBible>();
             }
         }
     }

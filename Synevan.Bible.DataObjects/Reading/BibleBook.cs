@@ -6,8 +6,8 @@ namespace Synevan.Bible.DataObjects.Reading;
 /// <param name="Code">The book code, as it was asked for.</param>
 /// <param name="Name">The book's display name.</param>
 /// <param name="Passages">The sanitised HTML of each entry of the book file, in file order.</param>
-/// <param name="Starts">For each passage, one less than the number of items it holds (never below 0).</param>
-public sealed record BibleBook(string Code, string Name, IReadOnlyList<string> Passages, IReadOnlyList<int> Starts);
+/// <param name="VerseCounts">For each passage, one less than the number of items it holds (never below 0).</param>
+public sealed record BibleBook(string Code, string Name, IReadOnlyList<string> Passages, IReadOnlyList<int> VerseCounts);
 
 /// <summary>
 /// The outcome of loading a book.

@@ -7,7 +7,7 @@ namespace Synevan.Bible.DataObjects.Reading;
 public static class BibleCanon
 {
     /// <summary>How many books come before the New Testament.</summary>
-    private const int OldTestamentBooks = 39;
+    internal const int OldTestamentBooks = 39;
 
     private static readonly (string Code, int Chapters)[] Books =
     [

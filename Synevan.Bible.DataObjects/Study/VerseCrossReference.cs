@@ -34,7 +34,7 @@ public sealed record VerseCrossReference(
     {
       endChapter = numbers[0];
       endVerse = numbers[1];
-    } // end if
+    }
     // The book code is stored lowercased, so "JHN" and "jhn" compare equal.
     return new VerseCrossReference(
       book.ToLowerInvariant(), numbers[0], numbers[1], endChapter, endVerse);
@@ -49,16 +49,16 @@ public sealed record VerseCrossReference(
   {
     var parts = (value ?? string.Empty).Split(',');
     var numbers = new List<int>();
-    for (var number = 1; number < parts.Length; number++)
+    for (var i = 1; i < parts.Length; i++)
     {
       // NumberStyles.None refuses signs, spaces and separators, so " 3" or "-3" makes the whole
       // reference unparseable.
-      if (!int.TryParse(parts[number], NumberStyles.None, CultureInfo.InvariantCulture,
+      if (!int.TryParse(parts[i], NumberStyles.None, CultureInfo.InvariantCulture,
             out var parsed))
         return null;
 
       numbers.Add(parsed);
-    } // end for
+    }
     // A chapter-only tail such as "19,23" becomes chapter 23, verse 1. Three numbers, as in
     // "43,3,16,4", reach From as an odd count and are rejected.
     if (numbers.Count == 1)

@@ -66,7 +66,7 @@ public sealed class BibleReader : IBibleReader
                 : code;
 
         var passages = new List<string>();
-        var starts = new List<int>();
+        var verseCounts = new List<int>();
         foreach (var entry in contents.EnumerateArray())
         {
             var text = new StringBuilder();
@@ -95,12 +95,12 @@ public sealed class BibleReader : IBibleReader
             passages.Add(passage.Length == 0
                 ? passage
                 : PassageHtml.WithChapterHeading(passage, name, passages.Count));
-            // A passage with no item is chapter start 0, not -1; otherwise the start is one less
+            // A passage with no item has verse count 0, not -1; otherwise the count is one less
             // than the number of items in the entry.
-            starts.Add(Math.Max(0, itemCount - 1));
+            verseCounts.Add(Math.Max(0, itemCount - 1));
         }
 
-        return new BibleBook(code, name, passages, starts);
+        return new BibleBook(code, name, passages, verseCounts);
     }
 
     // ------------------------------------------------------------------ //

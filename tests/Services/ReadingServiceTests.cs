@@ -30,7 +30,7 @@ public class ReadingServiceTests
         Assert.Equal(("jhn", "John", 15, false), (book.Code, book.Name, book.Passages.Count, result.Cached));
         Assert.StartsWith("<h3 data-c=\"3\">John 3</h3>", book.Passages[3]);
         Assert.Contains("For God so loved the world", book.Passages[3]);
-        Assert.Equal(17, book.Starts[3]);
+        Assert.Equal(17, book.VerseCounts[3]);
     }
 
     [Fact]

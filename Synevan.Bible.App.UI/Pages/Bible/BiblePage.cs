@@ -451,7 +451,7 @@ public partial class BiblePage : ComponentBase, IAsyncDisposable
             { d => d.BookCode, _bookCode },
             { d => d.Chapter, _chapter },
             { d => d.ChapterCount, ChapterCount },
-            { d => d.VerseCount, _book is not null && _chapter < _book.Starts.Count ? _book.Starts[_chapter] : 0 },
+            { d => d.VerseCount, _book is not null && _chapter < _book.VerseCounts.Count ? _book.VerseCounts[_chapter] : 0 },
             { d => d.Verse, _selected.Count > 0 ? _selected.Min : null },
             { d => d.ShowSearch, true },
         };
