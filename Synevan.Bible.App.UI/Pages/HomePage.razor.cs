@@ -63,7 +63,7 @@ namespace Synevan.Bible.App.UI.Pages
         /// </summary>
         private const string Scope = "b-fiat8jkl8j";
 
-        private const string ArrowForwardIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M12 4l-1.41 1.41L16.17 11H4v2h12.17l-5.58 5.59L12 20l8-8-8-8z\"/>";
+        private const string ArrowForwardIcon = Icons.Material.Outlined.ArrowForward;
 
         [CascadingParameter(Name = "State")] public required MenuState State { get; set; }
 
@@ -114,7 +114,7 @@ namespace Synevan.Bible.App.UI.Pages
                     builder.AddComponentParameter(13, "Detail", PlaceDetail(last));
                     builder.AddComponentParameter(14, "Label", "Continue reading " + last.Title);
                     builder.AddComponentParameter(15, "Href", last.Href);
-                    builder.AddComponentParameter(16, "Progress", (int?)last.Progress);
+                    builder.AddComponentParameter(16, "Progress", last.Progress);
                     builder.AddComponentParameter(17, "Image", PaintingFor(last.Book, last.Chapter, last.Verse));
                     builder.AddComponentParameter(18, "Pending", ArtworkPending);
                     builder.CloseComponent();
@@ -237,7 +237,7 @@ namespace Synevan.Bible.App.UI.Pages
                 builder.AddComponentParameter(76, "Title", "Stories");
                 // The "view all" link appears only above four stories, while up to StoryCount (6)
                 // cards are shown. Five stories all show and still get the link.
-                builder.AddComponentParameter(77, "ViewAllHref", _stories.Count > 4 ? "stories" : null);
+                builder.AddComponentParameter(77, "ViewAllHref", _stories.Count > WideRowCount ? "stories" : null);
                 builder.AddAttribute(78, "ChildContent", (RenderFragment)(row =>
                 {
                     foreach (var story in _stories.Take(StoryCount))
@@ -321,7 +321,7 @@ namespace Synevan.Bible.App.UI.Pages
             row.AddComponentParameter(71, "Title", entry.Title);
             row.AddComponentParameter(72, "Subtitle", PlaceDetail(entry));
             row.AddComponentParameter(73, "Href", entry.Href);
-            row.AddComponentParameter(74, "Progress", (int?)entry.Progress);
+            row.AddComponentParameter(74, "Progress", entry.Progress);
             row.CloseComponent();
         }
 

@@ -19,14 +19,11 @@ public class HomeCard : ComponentBase
     private const string CssScope = "b-z6puey9cgy";
 
     /// <summary>
-    /// These are raw SVG path markup strings handed to MudIcon as its Icon. Each one includes an
-    /// empty 24 by 24 box path.
+    /// MudBlazor's icons, handed to MudIcon as its Icon.
     /// </summary>
-    private const string StarIcon =
-        "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 17.27 18.18 21l-1.64-7.03L22 9.24l-7.19-.61L12 2 9.19 8.63 2 9.24l5.46 4.73L5.82 21z\"/>";
+    private const string StarIcon = Icons.Material.Filled.Star;
 
-    private const string ArrowIcon =
-        "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M12 4l-1.41 1.41L16.17 11H4v2h12.17l-5.58 5.59L12 20l8-8-8-8z\"/>";
+    private const string ArrowIcon = Icons.Material.Outlined.ArrowForward;
 
     /// <summary>
     /// The gradient stops reach the stylesheet only as these two custom properties. With the

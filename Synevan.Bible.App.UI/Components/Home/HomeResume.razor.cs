@@ -17,8 +17,7 @@ public class HomeResume : ComponentBase
     /// </summary>
     private const string CssScope = "b-80yvp8xeia";
 
-    private const string ArrowIcon =
-        "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 4l-1.41 1.41L16.17 11H4v2h12.17l-5.58 5.59L12 20l8-8z\"/>";
+    private const string ArrowIcon = Icons.Material.Filled.ArrowForward;
 
     /// <summary>
     ///     Announced to assistive technology as one control saying both

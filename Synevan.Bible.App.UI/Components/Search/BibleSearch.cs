@@ -239,8 +239,7 @@ public sealed class BibleSearch : ComponentBase, IDisposable
 			"ValueChanged",
 			EventCallback.Factory.Create<string>(
 				this,
-				new Func<string, Task>(
-					this.OnQueryChangedAsync)));
+				this.OnQueryChangedAsync));
 
 		__builder.AddComponentParameter(7, "Immediate", true);
 
@@ -271,10 +270,7 @@ public sealed class BibleSearch : ComponentBase, IDisposable
 		__builder.AddComponentParameter(
 			14,
 			"AdornmentIcon",
-			"<path d=\"M0 0h24v24H0z\" fill=\"none\"/>" +
-			"<path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 " +
-			"9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 " +
-			"14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>");
+			Icons.Material.Filled.Search);
 
 		__builder.AddComponentParameter(
 			15,
@@ -317,8 +313,7 @@ public sealed class BibleSearch : ComponentBase, IDisposable
 				"ValueChanged",
 				EventCallback.Factory.Create<bool>(
 					this,
-					new Func<bool, Task>(
-						this.OnOnlyBookChangedAsync)));
+					this.OnOnlyBookChangedAsync));
 
 			__builder.AddComponentParameter(26, "Color", Color.Primary);
 
@@ -458,7 +453,7 @@ public sealed class BibleSearch : ComponentBase, IDisposable
 							64,
 							result.Total == 1
 								? "1 verse"
-								: result.Total.ToString($"N0") + " verses");
+								: result.Total.ToString("N0") + " verses");
 
 						// A Total of 512 with 200 hits adds ", showing the first 200". Null adds
 						// nothing.
@@ -514,18 +509,18 @@ public sealed class BibleSearch : ComponentBase, IDisposable
 
 					__builder.AddAttribute(80, "class", "search-text");
 
-					foreach (var (Text, Marked) in Pieces(hit))
-						if (Marked)
+					foreach (var (text, marked) in Pieces(hit))
+						if (marked)
 						{
 							__builder.OpenElement(81, "mark");
 
-							__builder.AddContent(82, Text);
+							__builder.AddContent(82, text);
 
 							__builder.CloseElement();
 						}
 						else
 						{
-							__builder.AddContent(83, Text);
+							__builder.AddContent(83, text);
 						}
 
 					__builder.CloseElement();

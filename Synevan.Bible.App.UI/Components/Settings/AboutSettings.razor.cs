@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
 using Synevan.Bible.Common.Settings;
-using ColorType = MudBlazor.Color;
 
 namespace Synevan.Bible.App.UI.Components.Settings;
 
@@ -20,7 +19,7 @@ public class AboutSettings : ComponentBase
         __builder.AddAttribute(1, "class", "set-card");
         __builder.OpenComponent<MudText>(2);
         __builder.AddComponentParameter(3, "Typo", Typo.subtitle2);
-        __builder.AddComponentParameter(4, "Color", ColorType.Primary);
+        __builder.AddComponentParameter(4, "Color", Color.Primary);
         // ChildContent is passed as an attribute holding a RenderFragment; the nested builder's
         // sequence numbers share this method's numbering.
         __builder.AddAttribute(5, "ChildContent", (RenderFragment)(content => content.AddContent(6, "Version")));
@@ -40,7 +39,7 @@ public class AboutSettings : ComponentBase
         __builder.AddAttribute(14, "class", "set-card");
         __builder.OpenComponent<MudText>(15);
         __builder.AddComponentParameter(16, "Typo", Typo.subtitle2);
-        __builder.AddComponentParameter(17, "Color", ColorType.Primary);
+        __builder.AddComponentParameter(17, "Color", Color.Primary);
         __builder.AddAttribute(18, "ChildContent", (RenderFragment)(content => content.AddContent(19, "Bible text")));
         __builder.CloseComponent();
         __builder.AddMarkupContent(20, "\n    ");

@@ -612,10 +612,8 @@ public class BiblePacks : ComponentBase, IDisposable {
             builder.CloseComponent();
         } else if (translation.RequiresConnection) {
             builder.OpenComponent<MudChip<string>>(45);
-            // Cast to the nullable types these chip parameters take, so the values match the
-            // parameter types.
-            builder.AddComponentParameter(46, "Size", (Size?)Size.Small);
-            builder.AddComponentParameter(47, "Variant", (Variant?)Variant.Outlined);
+            builder.AddComponentParameter(46, "Size", Size.Small);
+            builder.AddComponentParameter(47, "Variant", Variant.Outlined);
             builder.AddComponentParameter(48, "ChildContent", (RenderFragment)(b => b.AddContent(0, "Online only")));
             builder.CloseComponent();
         } else {

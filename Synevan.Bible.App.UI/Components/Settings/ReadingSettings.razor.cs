@@ -101,7 +101,7 @@ public class ReadingSettings : ComponentBase, IDisposable
         // Together with the check at the plus button, this keeps clicks inside 14–32 px. At 14 the
         // minus button turns off; at 31 a plus gives 32 and then plus turns off. Both bounds must
         // change together with any limit the service applies.
-        builder.AddComponentParameter(43, "Disabled", LayoutService.Settings.ReaderFontSize <= 14);
+        builder.AddComponentParameter(43, "Disabled", LayoutService.Settings.ReaderFontSize <= AppFonts.MinReaderSize);
         // Reads the current size at click time, not at render time, so quick repeated clicks each
         // step from the latest value.
         builder.AddComponentParameter(44, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => LayoutService.SetReaderFontSize(LayoutService.Settings.ReaderFontSize - 1)));
@@ -119,7 +119,7 @@ public class ReadingSettings : ComponentBase, IDisposable
         builder.AddComponentParameter(54, "Icon", Icons.Material.Filled.Add);
         builder.AddComponentParameter(55, "Size", Size.Small);
         builder.AddComponentParameter(56, "aria-label", "Larger text");
-        builder.AddComponentParameter(57, "Disabled", LayoutService.Settings.ReaderFontSize >= 32);
+        builder.AddComponentParameter(57, "Disabled", LayoutService.Settings.ReaderFontSize >= AppFonts.MaxReaderSize);
         builder.AddComponentParameter(58, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => LayoutService.SetReaderFontSize(LayoutService.Settings.ReaderFontSize + 1)));
         builder.CloseComponent();
 

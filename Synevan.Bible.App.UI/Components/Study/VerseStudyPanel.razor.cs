@@ -26,9 +26,9 @@ public class VerseStudyPanel : ComponentBase, IAsyncDisposable
     private const int InitialHeight = 260;
     private const int InitialWidth = 420;
 
-    private const string DockBottomIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M3 15h8v-2H3v2zm0 4h8v-2H3v2zm0-8h8V9H3v2zm0-6v2h8V5H3zm10 0h8v14h-8V5z\"/>";
-    private const string DockRightIcon = "<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M16,20H2V4h14V20z M18,8h4V4h-4V8z M18,20h4v-4h-4V20z M18,14h4v-4h-4V14z\"/></g>";
-    private const string CloseIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 6.41L17.59 5 12 10.59 6.41 5 5 6.41 10.59 12 5 17.59 6.41 19 12 13.41 17.59 19 19 17.59 13.41 12z\"/>";
+    private const string DockBottomIcon = Icons.Material.Filled.VerticalSplit;
+    private const string DockRightIcon = Icons.Material.Filled.ViewSidebar;
+    private const string CloseIcon = Icons.Material.Filled.Close;
 
     private CancellationTokenSource _load = new();
     private string? _loadedKey;

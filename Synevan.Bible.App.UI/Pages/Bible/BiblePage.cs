@@ -933,7 +933,7 @@ public partial class BiblePage : ComponentBase, IAsyncDisposable
         builder.OpenComponent<VerseStudyPanel>(0);
         builder.AddComponentParameter(1, "Book", _bookCode);
         builder.AddComponentParameter(2, "Chapter", _selectedChapter);
-        builder.AddComponentParameter(3, "Verses", (IReadOnlyList<int>)_selected.ToList());
+        builder.AddComponentParameter(3, "Verses", _selected.ToList());
         builder.AddComponentParameter(4, "BookNames", _bookNames);
         builder.AddComponentParameter(5, "Right", StudyRight);
         builder.AddComponentParameter(6, "OnDockChange", EventCallback.Factory.Create<string>(this, dock => LayoutService.SetStudyDock(dock)));

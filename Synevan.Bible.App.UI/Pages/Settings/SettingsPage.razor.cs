@@ -276,7 +276,7 @@ namespace Synevan.Bible.App.UI.Pages.Settings
             builder.AddComponentParameter(19, "aria-label", "Smaller text");
             // The buttons disable at 14 and 32. The handlers themselves just add or subtract 1
             // without checking these bounds.
-            builder.AddComponentParameter(20, "Disabled", fontSize <= 14);
+            builder.AddComponentParameter(20, "Disabled", fontSize <= AppFonts.MinReaderSize);
             builder.AddComponentParameter(21, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
             {
                 LayoutService.SetReaderFontSize(LayoutService.Settings.ReaderFontSize - 1);
@@ -296,7 +296,7 @@ namespace Synevan.Bible.App.UI.Pages.Settings
             builder.AddComponentParameter(29, "Icon", Icons.Material.Filled.Add);
             builder.AddComponentParameter(30, "Size", Size.Small);
             builder.AddComponentParameter(31, "aria-label", "Larger text");
-            builder.AddComponentParameter(32, "Disabled", fontSize >= 32);
+            builder.AddComponentParameter(32, "Disabled", fontSize >= AppFonts.MaxReaderSize);
             builder.AddComponentParameter(33, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
             {
                 LayoutService.SetReaderFontSize(LayoutService.Settings.ReaderFontSize + 1);

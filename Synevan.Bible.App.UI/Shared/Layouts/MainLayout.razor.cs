@@ -75,10 +75,6 @@ public class MainLayout : LayoutComponentBase, IAsyncDisposable
     private DateTime _lastToggle = DateTime.MinValue;
     private DateTime _userScrolledAt = DateTime.MinValue;
 
-    public MainLayout()
-    {
-    }
-
     [JSInvokable("OnUpdateAvailable")]
     public Task OnUpdateAvailable()
     {
@@ -299,7 +295,7 @@ public class MainLayout : LayoutComponentBase, IAsyncDisposable
             : e.ScrollTop;
 
         // While a toggle is still settling, only track the position.
-        if (System.DateTime.UtcNow - _lastToggle < ToggleSettleTime)
+        if (DateTime.UtcNow - _lastToggle < ToggleSettleTime)
         {
             _lastScroll = scrollTop;
             return;
@@ -337,7 +333,7 @@ public class MainLayout : LayoutComponentBase, IAsyncDisposable
         if (stateChanged)
         {
             // This timestamp starts the settle window checked above.
-            _lastToggle = System.DateTime.UtcNow;
+            _lastToggle = DateTime.UtcNow;
             this.StateHasChanged();
         }
     }
@@ -354,7 +350,7 @@ public class MainLayout : LayoutComponentBase, IAsyncDisposable
         }
         // An answer older than 250 ms counts as "not scrolled". The first downward scroll after a
         // pause may therefore not hide the bars.
-        return _userScrolled && System.DateTime.UtcNow - _userScrolledAt < UserScrollAnswerLife;
+        return _userScrolled && DateTime.UtcNow - _userScrolledAt < UserScrollAnswerLife;
     }
 
     private async Task CheckUserScrolledAsync()
@@ -374,7 +370,7 @@ public class MainLayout : LayoutComponentBase, IAsyncDisposable
         {
             // The timestamp and flag are reset on success and on failure alike, so a later call
             // can start a new check.
-            _userScrolledAt = System.DateTime.UtcNow;
+            _userScrolledAt = DateTime.UtcNow;
             _checkingUserScroll = false;
         }
     }
@@ -384,7 +380,7 @@ public class MainLayout : LayoutComponentBase, IAsyncDisposable
         // The previous page's answer is forgotten. Bars on the new page cannot hide until the
         // script answers again after its own reset.
         _userScrolled = false;
-        _userScrolledAt = System.DateTime.MinValue;
+        _userScrolledAt = DateTime.MinValue;
         _ = JsRuntime.InvokeVoidAsync("resetUserScroll").AsTask();
         var isHome = IsHomeAddress(e.Location);
         if (isHome != _isHome)
@@ -429,8 +425,8 @@ public class MainLayout : LayoutComponentBase, IAsyncDisposable
         builder.CloseComponent();
 
         builder.OpenComponent<MudDialogProvider>(6);
-        builder.AddComponentParameter(7, "FullWidth", (bool?)true);
-        builder.AddComponentParameter(8, "MaxWidth", (MaxWidth?)MaxWidth.ExtraExtraLarge);
+        builder.AddComponentParameter(7, "FullWidth", true);
+        builder.AddComponentParameter(8, "MaxWidth", MaxWidth.ExtraExtraLarge);
         builder.CloseComponent();
 
         builder.OpenComponent<MudSnackbarProvider>(9);
@@ -545,7 +541,7 @@ public class MainLayout : LayoutComponentBase, IAsyncDisposable
         builder.OpenComponent<MudFab>(0);
         builder.AddComponentParameter(1, "Color", Color.Primary);
         builder.AddComponentParameter(2, "StartIcon",
-            "<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M12,20c-4.41,0-8-3.59-8-8s3.59-8,8-8s8,3.59,8,8S16.41,20,12,20 M12,22c5.52,0,10-4.48,10-10c0-5.52-4.48-10-10-10 C6.48,2,2,6.48,2,12C2,17.52,6.48,22,12,22L12,22z M11,12l0,4h2l0-4h3l-4-4l-4,4H11z\"/></g>");
+            Icons.Material.Filled.ArrowCircleUp);
         builder.AddComponentParameter(3, "aria-label", "Back to the top");
         builder.CloseComponent();
     }
