@@ -19,7 +19,7 @@ namespace Synevan.Bible.App
     {
         public static MauiApp CreateMauiApp()
         {
-            var builder = MauiApp.CreateBuilder(true)
+            var builder = MauiApp.CreateBuilder()
                 .ConfigureFonts(fonts =>
                 {
                     fonts.AddFont("fa-solid-900.ttf", "FontAwesome");
